@@ -66,6 +66,10 @@ namespace MiracleServiceNotification
         public const int SYS_STATEMENT = 9;
         public const int SYS_NOTES = 10;
 
+        public enum Types { TaskOverdue = 7, PartsDueMinimum = 14, PMDue = 15, TaskUnassigned = 16 }
+
+        public enum Areas { ServiceEquipment = 2, ServiceTask = 4 }
+
         public int lngID { get; set; }
 
         public int lngActionID { get; set; }
@@ -134,5 +138,14 @@ namespace MiracleServiceNotification
             {"Tri-Annual",121},
             {"Weekly",7}
         };
+    }
+
+    public enum enEventType
+    {
+        enSTAChanged = 2, enNotifyAsigned = 9, SEC_EXPIRY = 10, enSTATaskNoteNew = 12, enSTATaskNoteChanged = 13,
+        enSalesOrderDeleted = 17, enCustomerDocChanged = 18, enWMSOrderChanged = 19, enCalsavioCaseSummaryCreated = 20,
+        enSTADeleted = 22, enSalesOrderAdded = 23, enLoginAssist = 25, enSalesOrderChanged = 27, enEmailTest = 30,
+        enCalsavioEquipmentUnresolved = 31, enEmailAuthorisationRequest = 32, enSTACompleteWSignature = 35,
+        enWMSNeedOrder = 36, enSendPDF = 38, enEmailNotification = 39, enCustomerAdded = 42
     }
 }

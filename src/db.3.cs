@@ -1,13 +1,6 @@
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraReports.UserDesigner;
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
-using MiracleServiceNotification.CommonService;
-using MiracleServiceNotification.API;
-using MiracleServiceNotification.Models;
-using MiracleServiceNotification.Service;
-using MiracleServiceNotification.Domain.Models.TaskReschedule;
 
 namespace MiracleServiceNotification
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Windows.Forms;
-using DevExpress.XtraReports.UI;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Description;

@@ -37,6 +37,7 @@ namespace MiracleServiceNotification
         public static bool ysnSSL { get; set; }
         public static EmailApp EMailAppType { get; set; }
         public static int MSUserID { get; set; }
+        public static string ShareLocation { get; set; }
         #endregion
 
         /// <summary>
@@ -49,9 +50,9 @@ namespace MiracleServiceNotification
                 string sServer = "";
                 string sDatabase = "";
                 config mssql = new config();
-                // The client configuration file is read from a fixed install location. A missing
-                // file throws and is rethrown below.
-                string sDir = @"C:\Program Files (x86)\Nexent\Miracle Service\msclient.xml";
+                // The client configuration file is read from the location the MSClientConfigPath
+                // setting names. A missing file throws and is rethrown below.
+                string sDir = Properties.Settings.Default.MSClientConfigPath;
                 //creating a string from the xml file
                 var wrapperContent = File.ReadAllText(sDir);
                 //creating a serialized object from the xml file
@@ -65,6 +66,7 @@ namespace MiracleServiceNotification
 
                 sServer = mssql.dbserver;
                 sDatabase = mssql.dbname;
+                ShareLocation = mssql.sharelocation;
                 //setting the db connection string
                 ConnectionString = string.Format("Provider=SQLOLEDB;DRIVER=SQL Server;SERVER={0};Persist Security Info=True;DATABASE={1};UID=<db-user>;PWD=<db-password>", sServer, sDatabase);
 
@@ -549,10 +551,10 @@ namespace MiracleServiceNotification
         {
             try
             {
-                string url = @"https://notify-beta.example/sms/send";
+                string url = Properties.Settings.Default.SendSMSUrl;
                 Uri domain;
-                // The URL is fixed, so this check only fails if the literal is edited into an
-                // invalid form.
+                // The URL comes from the SendSMSUrl setting, so this check fails only if that
+                // setting is not a valid absolute URL.
                 if (!Uri.TryCreate(url, UriKind.Absolute, out domain))
                 {
                     return null;
@@ -595,7 +597,7 @@ namespace MiracleServiceNotification
             {
                 // identity is appended without URL encoding, so characters such as & or # change
                 // the query.
-                string url = @"https://notify-beta.example/sms/send/group?identity=" + identity;
+                string url = Properties.Settings.Default.SendSMSUrl + "/group?identity=" + identity;
                 Uri domain;
                 if (!Uri.TryCreate(url, UriKind.Absolute, out domain))
                 {
@@ -633,7 +635,7 @@ namespace MiracleServiceNotification
             try
             {
 
-                string url = @"https://notify-qa.example/emails/send";
+                string url = Properties.Settings.Default.SendEmailUrl;
                 Uri domain;
                 if (!Uri.TryCreate(url, UriKind.Absolute, out domain))
                 {
@@ -668,8 +670,8 @@ namespace MiracleServiceNotification
         {
             try
             {
-                SmtpClient client = new SmtpClient("smtp.gmail.com");
-                client.Port = 587;
+                SmtpClient client = new SmtpClient(Properties.Settings.Default.SupportSMTPHost);
+                client.Port = Properties.Settings.Default.SupportSMTPPort;
                 client.EnableSsl = true;
                 client.Credentials = new NetworkCredential("supportlog@company.example", "<smtp-password>");
 

@@ -510,7 +510,7 @@ namespace MiracleServiceNotification
             List<EmailStatus> emailStatusObj = new List<EmailStatus>();
             
             HttpClient client = new HttpClient();
-            var results = await client.GetFromJsonAsync<List<EmailStatus>>($"https://mail-status-qa.example/emails/status?licenseId={MSUserID}");
+            var results = await client.GetFromJsonAsync<List<EmailStatus>>($"{Properties.Settings.Default.EmailStatusUrl}?licenseId={MSUserID}");
 
             return results;
         }
@@ -830,7 +830,7 @@ namespace MiracleServiceNotification
                                 
                                 HttpClient httpClient = new HttpClient();
                                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                                string cloudStatus = await httpClient.GetStringAsync($"https://mail-status-beta.example/sms/optin/status?phoneNumber={phoneNumberCountryCode}");
+                                string cloudStatus = await httpClient.GetStringAsync($"{Properties.Settings.Default.OptInSMSStatusUrl}?phoneNumber={phoneNumberCountryCode}");
                                 
                                 // 1 means the reply was "yes", 2 means "stop", and 3 means any
                                 // other non-empty reply. An empty reply leaves the provider row

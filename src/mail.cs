@@ -213,4 +213,26 @@ namespace MiracleServiceNotification
         /// </summary>
         public string Body { get; set; }
     }
+
+    /// <summary>
+    /// Email status names as the status service sends them; the number is what is stored.
+    /// </summary>
+    public enum EmailStatusEnum
+    {
+        sent = 1, processed = 2, dropped = 3, delivered = 4, deferred = 5, bounce = 6, open = 7, click = 8,
+        spamreport = 9, unsubscribe = 10, group_unsubscribe = 11, group_resubscribe = 12
+    }
+
+    /// <summary>
+    /// Address check used before a recipient is added to a mail.
+    /// </summary>
+    public static class RegexUtilities
+    {
+        public static bool IsValidEmail(string email)
+        {
+            if (string.IsNullOrWhiteSpace(email)) return false;
+            return System.Text.RegularExpressions.Regex.IsMatch(email.Trim(),
+                @"^[^@\s;,]+@[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?(?:\.[A-Za-z0-9](?:[A-Za-z0-9-]*[A-Za-z0-9])?)*$");
+        }
+    }
 }

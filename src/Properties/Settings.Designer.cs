@@ -56,5 +56,68 @@ namespace MiracleServiceNotification.Properties {
                 this["UnassignedTasksInterval"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("C:\\Program Files (x86)\\Nexent\\Miracle Service\\msclient.xml")]
+        public string MSClientConfigPath {
+            get {
+                return ((string)(this["MSClientConfigPath"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://notify-qa.example/emails/send")]
+        public string SendEmailUrl {
+            get {
+                return ((string)(this["SendEmailUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://notify-beta.example/sms/send")]
+        public string SendSMSUrl {
+            get {
+                return ((string)(this["SendSMSUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://mail-status-qa.example/emails/status")]
+        public string EmailStatusUrl {
+            get {
+                return ((string)(this["EmailStatusUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://mail-status-beta.example/sms/optin/status")]
+        public string OptInSMSStatusUrl {
+            get {
+                return ((string)(this["OptInSMSStatusUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("smtp.gmail.com")]
+        public string SupportSMTPHost {
+            get {
+                return ((string)(this["SupportSMTPHost"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("587")]
+        public int SupportSMTPPort {
+            get {
+                return ((int)(this["SupportSMTPPort"]));
+            }
+        }
     }
 }
