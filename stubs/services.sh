@@ -8,7 +8,7 @@ ROOT=$(pwd)
 RUN="$ROOT/stubs/run"
 mkdir -p "$RUN"
 
-PACKAGES="mono-complete mariadb-server xvfb"
+PACKAGES="mono-complete mariadb-server xvfb poppler-utils"
 MISSING=""
 for p in $PACKAGES; do dpkg -s "$p" >/dev/null 2>&1 || MISSING="$MISSING $p"; done
 if [ -n "$MISSING" ]; then
