@@ -468,6 +468,8 @@ namespace MiracleServiceNotification
                         // A failure in Send skips the Dispose below, and the message is left to
                         // the garbage collector.
                         client.Send(message);
+                        // Mono's MailMessage.Dispose leaves the attachment files open.
+                        message.Attachments.Dispose();
                         message.Dispose();
                     }
                 }
@@ -704,6 +706,7 @@ namespace MiracleServiceNotification
                 client.Send(message);
                 // The message box blocks this thread until the user dismisses it.
                 MessageBox.Show("Message sent to Miracle Service Support successfully");
+                message.Attachments.Dispose();
                 message.Dispose();
             }
             catch (Exception ex)
