@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data.OleDb;
 using System.IO;
+using System.Linq;
 using MiracleServiceNotification;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ServerConsole.Tests.SyncTestsFirst", "ServerConsole.Tests")]
 
 namespace ServerConsole.Tests
 {
@@ -47,7 +50,7 @@ namespace ServerConsole.Tests
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Configure();
             db.getLogPathAndArchive();
-            foreach (string t in Tables) Exec("DELETE FROM " + t);
+            foreach (string t in Tables) Exec("TRUNCATE TABLE " + t);
             Exec("UPDATE tblPreferencesEmail SET lngEmailApp = 3");
             db.getSMTPSettings();
             db.getMSUserID();
@@ -110,5 +113,17 @@ namespace ServerConsole.Tests
                 list.Add(string.Format("{0}/{1}/{2}", r[0], r[1], r[2]));
             return list;
         }
+    }
+
+    /// <summary>
+    /// Once the plain-text mail path calls HttpUtility.HtmlEncode in the test host's AppDomain,
+    /// Mono's System.Web takes over the configuration system there and WCF finds no client
+    /// endpoint (the program's own default domain is not affected): the tests that call the
+    /// meter-reading service run first.
+    /// </summary>
+    public class SyncTestsFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+            testCollections.OrderBy(c => c.DisplayName.Contains("SyncTests") ? 0 : 1);
     }
 }
