@@ -32,14 +32,17 @@ listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 started() { [ -f "$RUN/$1.pid" ] && kill -0 "$(cat "$RUN/$1.pid")" 2>/dev/null; }
 wait_for() { for i in $(seq 1 60); do listening "$1" && return 0; sleep 1; done; echo "port $1 did not open" >&2; exit 1; }
 
-# mail server on 127.0.0.1:2525, STARTTLS with a certificate for localhost that Mono trusts
-if [ ! -f "$RUN/cert.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -keyout "$RUN/key.pem" -out "$RUN/cert.pem" -days 3650 \
+# mail server on 127.0.0.1:2525, STARTTLS with a certificate for localhost that Mono trusts; one
+# certificate for the machine, so that checkouts side by side do not trust two for localhost
+CERTS=/var/lib/serverconsole-stubs
+if [ ! -f "$CERTS/cert.pem" ]; then
+  mkdir -p "$CERTS"
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout "$CERTS/key.pem" -out "$CERTS/cert.pem" -days 3650 \
     -subj "/CN=localhost" -addext "subjectAltName=DNS:localhost,IP:127.0.0.1" 2>/dev/null
-  cert-sync --user "$RUN/cert.pem" >/dev/null
 fi
+cert-sync --user "$CERTS/cert.pem" >/dev/null
 if ! started smtp; then
-  nohup /usr/bin/python3 "$ROOT/stubs/smtp_server.py" "$RUN/cert.pem" "$RUN/key.pem" "$RUN/mail-outbox" > "$RUN/smtp.log" 2>&1 &
+  nohup /usr/bin/python3 "$ROOT/stubs/smtp_server.py" "$CERTS/cert.pem" "$CERTS/key.pem" "$RUN/mail-outbox" > "$RUN/smtp.log" 2>&1 &
   echo $! > "$RUN/smtp.pid"
 fi
 wait_for 2525

@@ -11,7 +11,7 @@ namespace ServerConsole.Tests
         public TaskTests() { TestDb.Reset(); }
 
         /// <summary>Task 7 (T-1007) for customer ACME with a technician, a creator and equipment.</summary>
-        public static void SampleTask()
+        internal static void SampleTask()
         {
             TestDb.Exec("INSERT INTO tblCustomers (CustomerID, lngCustomerID, CompanyName, Address1, City, State, ZipCode, EMail, strSalesperson) " +
                 "VALUES ('ACME', 1, 'Acme Corp', '1 Main St', 'Springfield', 'IL', '62701', 'orders@acme.example', 'SAM')");
