@@ -19,16 +19,9 @@ namespace ServerConsole.Tests
     /// </summary>
     static class TestDb
     {
-        static readonly string[] Tables = {
-            "tblEventDefinitions", "tblEventDetail", "tblEventNotifications", "tblLogEmailActivity", "tblDocuments",
-            "tblCustomers", "tblBillTo", "tblCustomerNote", "tblRequester", "tblProviders", "tblSecurityUserSettings", "Salesman",
-            "tblMCMN", "tblServiceEquipment", "tblServiceEquipmentMeter", "tblServiceEquipmentMeterReading",
-            "tblServiceEquipmentContract", "tblServiceEquipmentContractExpiring", "tblServiceEquipmentContractAccessory",
-            "tblServiceEquipmentContractPM", "tblServiceEquipmentContractMeter", "tblServiceEquipmentContractMeterBilling",
-            "tblServiceRequestType", "tblServiceTaskType", "tblPriorityCodes", "tblServiceStatus", "tblServiceRequest",
-            "tblServiceTask", "tblservicetaskextension", "tblServiceTaskTech", "tblServiceTaskLabour", "tblServiceTaskSEMulti",
-            "tblSalesOrder", "tblPO", "tblPOLineItem", "tblInventory", "tblWarehouses", "tblInventoryStockProf",
-            "tblInventorySerialized", "tblCpConfiguration" };
+        // the settings tables keep the rows that src/schema.sql ships
+        const string DataTables = "SELECT table_name FROM information_schema.tables WHERE table_schema = DATABASE() AND table_type = 'BASE TABLE' " +
+            "AND table_name NOT IN ('tblOptions', 'tblPreferencesPaging', 'tblPreferencesEmail', 'tblMillennium')";
 
         static bool configured;
 
@@ -50,7 +43,7 @@ namespace ServerConsole.Tests
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Configure();
             db.getLogPathAndArchive();
-            foreach (string t in Tables) Exec("TRUNCATE TABLE " + t);
+            foreach (var t in Rows(DataTables)) Exec("TRUNCATE TABLE " + t[0]);
             Exec("UPDATE tblPreferencesEmail SET lngEmailApp = 3");
             db.getSMTPSettings();
             db.getMSUserID();
