@@ -112,19 +112,19 @@ namespace MiracleServiceNotification
                         Directory.CreateDirectory(sLogPath);
                     }
                     //Assemble the path
-                    LogPath = string.Format("{0}\\{1}", sLogPath, "MSNotification_" + DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss") + ".txt");
+                    LogPath = Path.Combine(sLogPath, "MSNotification_" + DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss") + ".txt");
                 }
                 catch
                 {
                     // if the directory cannot be created, still use the configured path
-                    LogPath = string.Format("{0}\\{1}", sLogPath, "MSNotification_" + DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss") + ".txt");
+                    LogPath = Path.Combine(sLogPath, "MSNotification_" + DateTime.Now.ToString("yyyy-MM-dd_HH_mm_ss") + ".txt");
                 }
                 //Setting the Archive paths
                 string path = Path.GetDirectoryName(LogPath);
                 // The archive files live beside the current log, in the same folder.
-                ArchivePath = string.Format("{0}\\NotificationArchive.txt", path);
-                ArchivePathEmailManager = string.Format("{0}\\EmailManagerArchive.txt", path);
-                ArchivePathMeterCenter = string.Format("{0}\\MeterCenterArchive.txt", path);
+                ArchivePath = Path.Combine(path, "NotificationArchive.txt");
+                ArchivePathEmailManager = Path.Combine(path, "EmailManagerArchive.txt");
+                ArchivePathMeterCenter = Path.Combine(path, "MeterCenterArchive.txt");
             }
             catch (Exception ex)
             {
