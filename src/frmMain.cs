@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace MiracleServiceNotification
@@ -17,7 +18,7 @@ namespace MiracleServiceNotification
         private void frmMain_Load(object sender, EventArgs e)
         {
             RunDailyJobs();
-            if (db.IsUserMeterCenterActive()) db.RunInitialCheckWebService();
+            if (db.IsUserMeterCenterActive()) WithoutUiContext(db.RunInitialCheckWebService);
             timerEventNotification.Start();
             timerUnassignedTasks.Start();
             timerEmailStatus.Start();
@@ -36,9 +37,29 @@ namespace MiracleServiceNotification
             // queue first, then send
             db.TaskSLA();
             db.TaskOverDue();
-            db.EmailManager();
+            WithoutUiContext(db.EmailManager);
             db.CheckEventNotifications();
-            if (db.IsUserMeterCenterActive()) db.CheckNewMeterReadingWebService();
+            if (db.IsUserMeterCenterActive()) WithoutUiContext(db.CheckNewMeterReadingWebService);
+        }
+
+        /// <summary>
+        /// Runs a job that calls the meter-reading service without the window's
+        /// SynchronizationContext: Mono's HttpWebRequest posts its continuations to the caller's
+        /// context, and a WCF call made on the UI thread blocks that thread, so the call would
+        /// wait for its send timeout.
+        /// </summary>
+        private static void WithoutUiContext(Action job)
+        {
+            SynchronizationContext ui = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                job();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(ui);
+            }
         }
 
         private void timerUnassignedTasks_Tick(object sender, EventArgs e)
