@@ -124,11 +124,11 @@ namespace MiracleServiceNotification
                                     // Likewise 0.3 * 24 = 7.2 gives "7:12".
                                     double dbTime = Convert.ToDouble(dr["dblServiceTaskScheduledTime"]);
 
-                                    double hour = Math.Truncate(dbTime * 24);
-                                    // The leftover fraction of an hour is turned into minutes and
-                                    // rounded half away from zero, so 29.5 minutes becomes 30
-                                    // rather than the banker's-rounding result.
-                                    double min = Math.Round(((dbTime * 24) - hour) * 60, MidpointRounding.AwayFromZero);
+                                    // The time is rounded to whole minutes half away from zero
+                                    // before it is split, so 29.5 minutes becomes 30, and a stored
+                                    // 8:00 just below 8 hours still gives 8:00 and not 7:60.
+                                    double hour = Math.Truncate(Math.Round(dbTime * 24 * 60, MidpointRounding.AwayFromZero) / 60);
+                                    double min = Math.Round(dbTime * 24 * 60, MidpointRounding.AwayFromZero) - hour * 60;
                                     string strMin;
                                     // Minutes below 10 get a leading zero so 7.05 hours reads
                                     // "7:03" and not "7:3". The hour is never padded, so 9 AM
@@ -446,10 +446,9 @@ namespace MiracleServiceNotification
                             string queryBillToAdd = "select CustomerAddress1, CustomerAddress2, CustomerCityStateZip, CustomerCountry from vuWebCustomers where CustomerId = ?";
 
                             OleDbCommand myCommandBillToAdd = new OleDbCommand(queryBillToAdd, MyConnection);
-                            // The trailing "; " left by the bill-to loop is trimmed before the ID
-                            // is used as a lookup value. Only the first matching address row is
-                            // read.
-                            myCommandBillToAdd.Parameters.AddWithValue("@CustomerId", billToId.TrimEnd(';', ' '));
+                            // The first bill-to ID of the "; " separated list is the lookup
+                            // value. Only the first matching address row is read.
+                            myCommandBillToAdd.Parameters.AddWithValue("@CustomerId", billToId.Split(';')[0].Trim());
 
                             string billToAdd = string.Empty;
                             using (OleDbDataReader dr = myCommandBillToAdd.ExecuteReader())

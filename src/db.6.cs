@@ -166,6 +166,10 @@ namespace MiracleServiceNotification
                                 {
                                     notification.sEmailRecipient = dr1["sEmailRecipient"].ToString();
                                 }
+                                else
+                                {
+                                    notification.sEmailRecipient = "";
+                                }
 
                                 if (dr1["lngEventTypeID"] != System.DBNull.Value)
                                 {
@@ -301,9 +305,8 @@ namespace MiracleServiceNotification
                             // |ORDERCOMMENTS: section before |TECHNAME:. The comments are cut out
                             // on their own so pipes or colons inside them do not break the pairs.
                             // Example: "|A:1|ORDERCOMMENTS:x|y|TECHNAME:Bo" gives |A|=1,
-                            // |ORDERCOMMENTS|=x|y and |TECHNAME|=B. The length-1 bound drops the
-                            // last character. If either marker is missing, Substring throws and
-                            // the whole block is skipped.
+                            // |ORDERCOMMENTS|=x|y and |TECHNAME|=Bo. If either marker is missing,
+                            // Substring throws and the whole block is skipped.
                             if (oEventNotification.lngEventTypeID == (int)enEventType.enWMSNeedOrder)
                             {
                                 try
@@ -313,7 +316,7 @@ namespace MiracleServiceNotification
 
                                     int commentindex = text.IndexOf("|ORDERCOMMENTS:");
                                     int tech = text.IndexOf("|TECHNAME:");
-                                    string t1 = text.Substring(0, commentindex) + text.Substring(tech, ((text.Length - 1) - tech));
+                                    string t1 = text.Substring(0, commentindex) + text.Substring(tech, ((text.Length) - tech));
                                     string commentTxt = oEventNotification.sText.Substring(commentindex, tech - commentindex);
                                     string[] CustomerRelationParts = t1.Split(new char[] { '|' });
                                     foreach (string s2 in CustomerRelationParts)
@@ -479,9 +482,8 @@ namespace MiracleServiceNotification
                             }
                             try
                             {
-                                // The return value is discarded, so this line leaves sEmailBody
-                                // unchanged.
-                                oEventNotification.sEmailBody.Replace("||", oEventNotification.sText);
+                                // The double-pipe placeholder in the body is replaced with sText.
+                                oEventNotification.sEmailBody = oEventNotification.sEmailBody.Replace("||", oEventNotification.sText);
                             }
                             catch (Exception)
                             {
@@ -727,10 +729,9 @@ namespace MiracleServiceNotification
                             // 31st at the current time qualify. Already expired contracts match
                             // too.
                             DateTime dateEnd = DateTime.Now.AddDays(notification.intNumberField);
-                            // The date is written with the current culture's DateTime format
-                            // between s_dateChar delimiters, so the database must parse that
-                            // format.
-                            sql = $"SELECT lngSECID FROM tblServiceEquipmentContract WHERE dtmEndDate <= {s_dateChar}{dateEnd}{s_dateChar} AND ysnActive = {s_bool_true} AND lngSECID not in (select lngSECID from tblServiceEquipmentContractExpiring)";
+                            // The date is written in the sortable ISO form (yyyy-MM-ddTHH:mm:ss)
+                            // between s_dateChar delimiters, whatever the current culture.
+                            sql = $"SELECT lngSECID FROM tblServiceEquipmentContract WHERE dtmEndDate <= {s_dateChar}{dateEnd:s}{s_dateChar} AND ysnActive = {s_bool_true} AND lngSECID not in (select lngSECID from tblServiceEquipmentContractExpiring)";
                             
                             cmd = new OleDbCommand(sql, conn);
                             List<int> list = new List<int>();
@@ -748,7 +749,7 @@ namespace MiracleServiceNotification
                             // without stopping the rest.
                             foreach(int n in list)
                             {
-                                sql = String.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})",
+                                sql = String.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})",
                                    1, notification.lngEventID, DateTime.Now, "Server Console", n, s_dateChar, 3);
 
                                 OleDbCommand cmd1 = new OleDbCommand(sql, conn);

@@ -229,7 +229,7 @@ namespace MiracleServiceNotification
                                 // runs add another row until a PM task exists or the due date
                                 // moves. One failed insert is logged and does not stop the rest.
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {
@@ -629,7 +629,7 @@ namespace MiracleServiceNotification
                             foreach (int iTaskID in lTasks)
                             {
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {
@@ -637,11 +637,12 @@ namespace MiracleServiceNotification
                                 }
                                 catch (Exception _ex)
                                 {
+                                    // The task is not suppressed, so a later run tries it again.
                                     WriteError(_ex.Message);
+                                    continue;
                                 }
 
-                                // Sets the suppress flag even if the insert above failed, in which
-                                // case that task is never notified.
+                                // Sets the suppress flag once the notification is queued.
                                 OleDbCommand _cmd3 = new OleDbCommand(string.Format("UPDATE tblServiceTask SET ysnSuppressOverdueNotifications = {0} WHERE lngServiceTaskID = {1}",
                                                                                 s_bool_true, iTaskID), con);
                                 try
@@ -789,7 +790,7 @@ namespace MiracleServiceNotification
                             foreach (int iTaskID in lTasks)
                             {
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {

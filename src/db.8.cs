@@ -214,8 +214,9 @@ namespace MiracleServiceNotification
                                                         {
                                                             showMeterCallBufferBool = true;
 
-                                                            // Status 9 is not final. Later steps can still
-                                                            // overwrite it with 10 or 3 for the same reading.
+                                                            // Status 9 is not final. An accessory contract within
+                                                            // its buffer can still store the reading (3), and a
+                                                            // reading inside the period gets 10.
                                                             mrdItem.LngStatus = 9;
                                                         }
                                                     }
@@ -365,6 +366,15 @@ namespace MiracleServiceNotification
                                         continue;
                                     }
 
+                                    // A reading outside the call buffer of its contract is skipped
+                                    // and keeps status 9.
+                                    if (showMeterCallBufferBool || showAccessoryCallBufferBool)
+                                    {
+                                        WriteArchiveMeterCenter(String.Format("{0} {1} {2} READING SKIPPED. READING IS OUTSIDE OF CALL BUFFER...", mrdItem.StrSerialNumber.Trim(), mrdItem.StrMeterName.Trim(), mrdItem.LngMeterReading));
+
+                                        continue;
+                                    }
+
                                     // Final step - Accept Reading
 
                                     try
@@ -389,13 +399,6 @@ namespace MiracleServiceNotification
                                     catch (Exception ex)
                                     {
                                         WriteError(String.Format("db.CheckNeeMeterReadingWebService() step 4: {0}", ex.Message));
-                                    }
-
-                                    // This line is reached only when the final insert throws.
-                                    // Every other path in this branch ends in continue.
-                                    if (showMeterCallBufferBool || showAccessoryCallBufferBool)
-                                    {
-                                        WriteArchiveMeterCenter(String.Format("{0} {1} {2} READING SKIPPED. READING IS OUTSIDE OF CALL BUFFER...", mrdItem.StrSerialNumber.Trim(), mrdItem.StrMeterName.Trim(), mrdItem.LngMeterReading));
                                     }
                                 }
                                 else

@@ -77,7 +77,9 @@ namespace MiracleServiceNotification
             }
             catch (Exception ex)
             {
-                WriteError(string.Format("db.getUserConnectionString():  {0}", ex.Message));
+                // On the first call the log path is not set yet, so the error goes only into the
+                // exception.
+                if (!string.IsNullOrEmpty(LogPath)) WriteError(string.Format("db.getUserConnectionString():  {0}", ex.Message));
                 throw new Exception(string.Format("db.getUserConnectionString(): {0}", ex.Message));
             }
         }
@@ -294,13 +296,14 @@ namespace MiracleServiceNotification
                                     Attachment fileToAttach = new Attachment();
                                     fileToAttach.FileName = Path.GetFileName(att);
                                     // The content is base64 encoded as the JSON body requires. An
-                                    // unreadable file is skipped and nothing is logged.
+                                    // unreadable file is logged and skipped.
                                     fileToAttach.Content = Convert.ToBase64String(File.ReadAllBytes(att));
                                     fileToAttach.Type = "application/unknown";
                                     email.Attachments.Add(fileToAttach);
                                 }
                                 catch (Exception exAtt)
                                 {
+                                    WriteError(string.Format("sendEmailNet() attachment {0}: {1}", att, exAtt.Message));
                                 }
                             }
                         }
@@ -318,9 +321,8 @@ namespace MiracleServiceNotification
                         mainEmail = JsonConvert.DeserializeObject<SendGridEmail>(JsonConvert.SerializeObject(email));
                         jsonEmail = JsonConvert.SerializeObject(mainEmail);
                     }
-                    // GetClientResponse returns null on any failure, so reading
-                    // IsSuccessStatusCode then throws. That exception is caught below, logged and
-                    // rethrown.
+                    // A failed post throws from GetClientResponse with its own message. That
+                    // exception is caught below, logged and rethrown.
                     HttpResponseMessage response = await (GetClientResponse(jsonEmail));
                     if (response.IsSuccessStatusCode)
                     {
@@ -352,7 +354,7 @@ namespace MiracleServiceNotification
                         client.Host = db.SMTPHost;
                         client.Port = db.SMTPPort;
                         client.Credentials = new NetworkCredential(db.SMTPUserName, db.SMTPPassword);
-                        client.EnableSsl = true;
+                        client.EnableSsl = db.ysnSSL;
 
                         MailMessage message = new MailMessage();
                         MailAddress from = new MailAddress(db.SMTPSenderAddress.Trim(), db.SMTPSenderAddress.Trim());
@@ -370,13 +372,12 @@ namespace MiracleServiceNotification
                         }
 
 
-                        // The plain text view carries the body HTML encoded, so characters such as
-                        // < reach the reader as entity text.
+                        // The plain text view carries the body as it is.
                         if (!ysnHTML)
                         {
                             //email is not html Body
                             AlternateView plainView = AlternateView.CreateAlternateViewFromString(
-                                HttpUtility.HtmlEncode(body),
+                                body,
                                 null,
                                 "text/plain");
                             message.AlternateViews.Add(plainView);
@@ -456,6 +457,7 @@ namespace MiracleServiceNotification
                                     catch (Exception ex)
                                     {
                                         //Do not kill everything if there is ab error getting into the physical attachments
+                                        WriteError(string.Format("sendEmailNet() attachment {0}: {1}", att, ex.Message));
                                     }
                                 }
                             }
@@ -465,12 +467,18 @@ namespace MiracleServiceNotification
                         // HTTP calls made elsewhere in this class.
                         System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12;
 
-                        // A failure in Send skips the Dispose below, and the message is left to
-                        // the garbage collector.
-                        client.Send(message);
-                        // Mono's MailMessage.Dispose leaves the attachment files open.
-                        message.Attachments.Dispose();
-                        message.Dispose();
+                        // The message and its attachment files are released whether or not Send
+                        // succeeds.
+                        try
+                        {
+                            client.Send(message);
+                        }
+                        finally
+                        {
+                            // Mono's MailMessage.Dispose leaves the attachment files open.
+                            message.Attachments.Dispose();
+                            message.Dispose();
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -580,11 +588,10 @@ namespace MiracleServiceNotification
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Every exception, including a network failure or timeout, becomes a null result
-                // that the caller must expect.
-                return null;
+                // A network failure or timeout reaches the caller with its own message.
+                throw new Exception(string.Format("GetClientResponseSMS(): {0}", ex.Message));
             }
         }
 
@@ -621,9 +628,9 @@ namespace MiracleServiceNotification
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new Exception(string.Format("GetClientResponseGroupSMS(): {0}", ex.Message));
             }
         }
 
@@ -659,9 +666,9 @@ namespace MiracleServiceNotification
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new Exception(string.Format("GetClientResponse(): {0}", ex.Message));
             }
         }
 
@@ -675,7 +682,7 @@ namespace MiracleServiceNotification
                 SmtpClient client = new SmtpClient(Properties.Settings.Default.SupportSMTPHost);
                 client.Port = Properties.Settings.Default.SupportSMTPPort;
                 client.EnableSsl = true;
-                client.Credentials = new NetworkCredential("supportlog@company.example", "<smtp-password>");
+                client.Credentials = new NetworkCredential(Properties.Settings.Default.SupportSMTPUserName, Properties.Settings.Default.SupportSMTPPassword);
 
                 System.Net.Mail.MailAddress from = new System.Net.Mail.MailAddress("supportlog@company.example", "Miracle Service Server Console", System.Text.Encoding.UTF8);
                 System.Net.Mail.MailAddress to = new System.Net.Mail.MailAddress("support@company.example");
@@ -703,11 +710,19 @@ namespace MiracleServiceNotification
                 }
                 // The mail still goes out when no log is found, with a note added to the body.
                 if (!bAttached) message.Body = message.Body + Environment.NewLine + "No error log files found in the log folder!";
-                client.Send(message);
-                // The message box blocks this thread until the user dismisses it.
-                MessageBox.Show("Message sent to Miracle Service Support successfully");
-                message.Attachments.Dispose();
-                message.Dispose();
+                try
+                {
+                    client.Send(message);
+                    // The message box blocks this thread until the user dismisses it.
+                    MessageBox.Show("Message sent to Miracle Service Support successfully");
+                }
+                finally
+                {
+                    // The log files attached are released whether or not Send succeeds.
+                    message.Attachments.Dispose();
+                    message.Dispose();
+                    client.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -740,7 +755,6 @@ namespace MiracleServiceNotification
                 {
                     rtn = Convert.ToString(rdr.GetValue(0).ToString());
                 }
-                // The reader and connection are released only on the success path.
                 rdr.Close();
                 rdr.Dispose();
                 cmd.Dispose();
@@ -750,6 +764,9 @@ namespace MiracleServiceNotification
             }
             catch (Exception ex)
             {
+                if (rdr != null) rdr.Dispose();
+                cmd.Dispose();
+                conn.Dispose();
                 WriteError(string.Format("db.getDataField2():  {0}", ex.Message));
                 throw new Exception(string.Format("db.getDataField2(): {0}", ex.Message));
             }
@@ -788,6 +805,9 @@ namespace MiracleServiceNotification
             }
             catch (Exception ex)
             {
+                if (rdr != null) rdr.Dispose();
+                cmd.Dispose();
+                conn.Dispose();
                 // The log text names getDataField2 even though the failure happened here.
                 WriteError(string.Format("db.getDataField2():  {0}", ex.Message));
                 throw new Exception(string.Format("db.getDataField2(): {0}", ex.Message));

@@ -214,6 +214,7 @@ namespace MiracleServiceNotification
                                                 }
                                                 catch (Exception it)
                                                 {
+                                                    WriteError(it.Message);
                                                 }
                                             }
                                             else
@@ -236,11 +237,15 @@ namespace MiracleServiceNotification
                                                 }
                                                 catch (Exception it)
                                                 {
+                                                    WriteError(it.Message);
                                                 }
 
                                             }
 
-                                            DateTime rt = DateTime.Now.AddMinutes(tod.intNumberField);
+                                            // intNumberField is the number of minutes past the SLA
+                                            // deadline at which the task is queued. Example: a
+                                            // deadline of 12:30 with 15 gives 12:45.
+                                            DateTime rt = _suppressDate.AddMinutes(tod.intNumberField);
                                             if (DateTime.Now >= rt)
                                             {
                                                 if (drc["lngServiceTaskID"] != DBNull.Value)
@@ -260,7 +265,7 @@ namespace MiracleServiceNotification
                                         // Only action 1 writes a row here. s_dateChar wraps the
                                         // timestamp as a date literal, the task id goes in as
                                         // sTransactionID, and the area is fixed at 4.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})", 1, tod.lngEventID, DateTime.Now, "Server Console", itk, s_dateChar, 4);
+                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, tod.lngEventID, DateTime.Now, "Server Console", itk, s_dateChar, 4);
                                         OleDbCommand comx = new OleDbCommand(qrx, conn);
                                         try
                                         {
@@ -308,8 +313,8 @@ namespace MiracleServiceNotification
             {
                 using (MiracleServiceNotification.serviceReferenceMeterCenter.MeterReadingServiceClient myService = new MiracleServiceNotification.serviceReferenceMeterCenter.MeterReadingServiceClient("WSHttpBinding_IMeterReadingService"))
                 {
-                    myService.ClientCredentials.Windows.ClientCredential.UserName = "corp.example\\WebServiceUser";
-                    myService.ClientCredentials.Windows.ClientCredential.Password = "<password>";
+                    myService.ClientCredentials.Windows.ClientCredential.UserName = Properties.Settings.Default.MeterCenterUserName;
+                    myService.ClientCredentials.Windows.ClientCredential.Password = Properties.Settings.Default.MeterCenterPassword;
 
                     MiracleServiceNotification.serviceReferenceMeterCenter.TaskEmailData[] taskEmails = myService.GetPendingTaskEmailForUser(MSUserID.ToString());
 
@@ -413,7 +418,7 @@ namespace MiracleServiceNotification
                                     // Check for User Defined Events
                                     string qry2 = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.lngActionID " +
                                         " FROM tblEventDefinitions " +
-                                        " WHERE lngEventTypeID = " + 12.ToString();
+                                        " WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + 12.ToString();
 
                                     OleDbCommand cmd2 = new OleDbCommand(qry2, conn);
                                     List<cEventNotification> ods = new List<cEventNotification>();
@@ -440,7 +445,7 @@ namespace MiracleServiceNotification
                                     {
                                         // Unlike TaskSLA, every action id is written. The
                                         // transaction id is the newly created note's id.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2}{5},'{3}','{4}', {6})", tod.lngActionID, tod.lngEventID, DateTime.Now, "Server Console", obn, s_dateChar, 4);
+                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", tod.lngActionID, tod.lngEventID, DateTime.Now, "Server Console", obn, s_dateChar, 4);
                                         OleDbCommand comx2 = new OleDbCommand(qrx, conn);
                                         try
                                         {
@@ -490,6 +495,7 @@ namespace MiracleServiceNotification
             }
             catch (Exception ex)
             {
+                WriteError(string.Format("db.EmailManager(): {0}", ex.Message));
             }
         }
 
@@ -509,10 +515,12 @@ namespace MiracleServiceNotification
         {
             List<EmailStatus> emailStatusObj = new List<EmailStatus>();
             
-            HttpClient client = new HttpClient();
-            var results = await client.GetFromJsonAsync<List<EmailStatus>>($"{Properties.Settings.Default.EmailStatusUrl}?licenseId={MSUserID}");
+            using (HttpClient client = new HttpClient())
+            {
+                var results = await client.GetFromJsonAsync<List<EmailStatus>>($"{Properties.Settings.Default.EmailStatusUrl}?licenseId={MSUserID}");
 
-            return results;
+                return results;
+            }
         }
         #endregion
 
@@ -526,8 +534,8 @@ namespace MiracleServiceNotification
         {
             using (MiracleServiceNotification.serviceReferenceMeterCenter.MeterReadingServiceClient myService = new MiracleServiceNotification.serviceReferenceMeterCenter.MeterReadingServiceClient("WSHttpBinding_IMeterReadingService"))
             {
-                myService.ClientCredentials.Windows.ClientCredential.UserName = "corp.example\\WebServiceUser";
-                myService.ClientCredentials.Windows.ClientCredential.Password = "<password>";
+                myService.ClientCredentials.Windows.ClientCredential.UserName = Properties.Settings.Default.MeterCenterUserName;
+                myService.ClientCredentials.Windows.ClientCredential.Password = Properties.Settings.Default.MeterCenterPassword;
 
                 MiracleServiceNotification.serviceReferenceMeterCenter.EquipmentData[] eqDevices = myService.GetEquipmentsForUser(MSUserID.ToString());
 
@@ -542,11 +550,14 @@ namespace MiracleServiceNotification
                     equipmentIn += $"'{equip.StrSerialNumber.Trim().Replace("'", "''")}',";
                 }
 
-                // With no equipment on the service, no WHERE clause is added. Every row in
-                // tblServiceEquipment is then read, active or not.
+                // With no equipment on the service, only the active filter is added.
                 if (!String.IsNullOrEmpty(equipmentIn))
                 {
                     equipmentIn = string.Format("WHERE strSerialNumber not in ({0}) and ysnActive = {1}", equipmentIn, s_bool_true);
+                }
+                else
+                {
+                    equipmentIn = string.Format("WHERE ysnActive = {0}", s_bool_true);
                 }
 
                 // This removes the trailing comma before the closing parenthesis, so 'A','B',)
@@ -625,11 +636,11 @@ namespace MiracleServiceNotification
                     int last_call_size = 0;
 
                     // Uploads go in batches of 50. For example, 120 items give 3 calls: 50, 50 and
-                    // 20. 30 items give 1 call of 30.
+                    // 20. 100 items give 2 calls of 50, and 30 items give 1 call of 30.
                     if (listofEquip.Count > 50)
                     {
-                        iCalls = (listofEquip.Count / 50) + 1;
-                        last_call_size = listofEquip.Count % 50;
+                        iCalls = (listofEquip.Count + 49) / 50;
+                        last_call_size = listofEquip.Count - (iCalls - 1) * 50;
                     }
                     else
                     {
@@ -770,6 +781,10 @@ namespace MiracleServiceNotification
                                 sTableName = "tblServiceTask";
                                 sWhere = "lngServiceTaskID = ?";
                                 break;
+
+                            default:
+                                // Any other area has no record to update; the status is only logged.
+                                continue;
                         }
 
                         qry = string.Format("UPDATE {0} SET sEmailStatusUser = NULL, intEmailStatus = ?, dtmEmailStatus = ? WHERE {1}",
@@ -828,9 +843,22 @@ namespace MiracleServiceNotification
                                 string phoneNumberCountryCode = Regex.Replace(phoneNumber, "[^0-9]", "");
                                 phoneNumberCountryCode = "1" + phoneNumberCountryCode;
                                 
-                                HttpClient httpClient = new HttpClient();
                                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                                string cloudStatus = await httpClient.GetStringAsync($"{Properties.Settings.Default.OptInSMSStatusUrl}?phoneNumber={phoneNumberCountryCode}");
+                                string cloudStatus;
+                                using (HttpClient httpClient = new HttpClient())
+                                {
+                                    // A failed lookup is logged, and the other phones are still
+                                    // looked up and updated.
+                                    try
+                                    {
+                                        cloudStatus = await httpClient.GetStringAsync($"{Properties.Settings.Default.OptInSMSStatusUrl}?phoneNumber={phoneNumberCountryCode}");
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteError(string.Format("{0} Error while checking for SMS Status OptIn ", ex.Message));
+                                        continue;
+                                    }
+                                }
                                 
                                 // 1 means the reply was "yes", 2 means "stop", and 3 means any
                                 // other non-empty reply. An empty reply leaves the provider row

@@ -46,7 +46,8 @@ if ! started smtp; then
   echo $! > "$RUN/smtp.pid"
 fi
 wait_for 2525
-echo "Mail server: 127.0.0.1:2525, outbox $RUN/mail-outbox"
+wait_for 2526
+echo "Mail server: 127.0.0.1:2525 (STARTTLS) and 127.0.0.1:2526 (no TLS), outbox $RUN/mail-outbox"
 
 # web API on 127.0.0.1:8081 and meter-reading service on 127.0.0.1:8082
 if ! started webapi; then

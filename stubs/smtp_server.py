@@ -1,7 +1,8 @@
 #!/usr/bin/python3
 # Stand-in for the mail server the server console sends through: an SMTP server (Debian's
-# python3-aiosmtpd) on 127.0.0.1:2525 with STARTTLS and AUTH LOGIN/PLAIN, which keeps each
-# message it receives as an .eml file in an outbox folder.
+# python3-aiosmtpd) on 127.0.0.1:2525 with STARTTLS and AUTH LOGIN/PLAIN, and the same without
+# TLS on 127.0.0.1:2526 (for a server set up without SSL), which keeps each message it receives
+# as an .eml file in an outbox folder.
 # Usage: smtp_server.py CERT KEY OUTBOX
 import itertools, os, ssl, sys, time
 from aiosmtpd.controller import Controller
@@ -35,6 +36,8 @@ context.load_cert_chain(cert, key)
 controller = Controller(Outbox(), hostname="127.0.0.1", port=2525, tls_context=context,
                         authenticator=authenticator, auth_require_tls=True)
 controller.start()
-print("SMTP stand-in on 127.0.0.1:2525, outbox", outbox, flush=True)
+plain = Controller(Outbox(), hostname="127.0.0.1", port=2526, authenticator=authenticator, auth_require_tls=False)
+plain.start()
+print("SMTP stand-in on 127.0.0.1:2525 (STARTTLS) and 127.0.0.1:2526, outbox", outbox, flush=True)
 while True:
     time.sleep(3600)

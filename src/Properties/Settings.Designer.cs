@@ -119,5 +119,41 @@ namespace MiracleServiceNotification.Properties {
                 return ((int)(this["SupportSMTPPort"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("supportlog@company.example")]
+        public string SupportSMTPUserName {
+            get {
+                return ((string)(this["SupportSMTPUserName"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SupportSMTPPassword {
+            get {
+                return ((string)(this["SupportSMTPPassword"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("corp.example\\WebServiceUser")]
+        public string MeterCenterUserName {
+            get {
+                return ((string)(this["MeterCenterUserName"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MeterCenterPassword {
+            get {
+                return ((string)(this["MeterCenterPassword"]));
+            }
+        }
     }
 }

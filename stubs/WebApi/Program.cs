@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MiracleServiceNotification.serviceReferenceMeterCenter;
 using Newtonsoft.Json;
@@ -109,7 +110,9 @@ namespace WebApiStandIn
                     }
                     else if (method == "GET" && path == "/sms/optin/status")
                     {
-                        optIn.TryGetValue(query["phoneNumber"] ?? "", out answer);
+                        // a number is at most 15 digits, country code included
+                        if (!Regex.IsMatch(query["phoneNumber"] ?? "", @"^\d{1,15}$")) throw new FormatException("phoneNumber: up to 15 digits");
+                        optIn.TryGetValue(query["phoneNumber"], out answer);
                     }
                     else status = 404;
                 }

@@ -82,12 +82,33 @@ namespace ServerConsole.Tests
         [Fact]
         public void CheckEventNotifications_CleansRecipientsAndDropsInvalidAddresses()
         {
+            Queue(TestDb.Definition(1, recipient: null, subject: "nobody", body: "b"));   // no recipient: nothing sent, row removed
             int ev = TestDb.Definition(1, recipient: " |SHIPTO| ;;not-an-address; |CREATEDUSER|;;;", subject: "s", body: "b");
             Queue(ev);
 
             db.CheckEventNotifications();
 
             Assert.Equal("orders@acme.example, dan@dealer.example", (string)StandIns.Mails().Single()["to"]);
+            Assert.Empty(TestDb.Queued());
+        }
+
+        [Fact]
+        public void CheckEventNotifications_SendsWithoutTlsWhenTheSmtpSettingHasNoSsl()
+        {
+            TestDb.Exec("UPDATE tblPreferencesPaging SET SMTPPort = 2526, ysnSSL = 0");
+            try
+            {
+                db.getSMTPSettings();
+                Queue(TestDb.Definition(1, recipient: "a@example.com", subject: "no TLS", body: "b"));
+
+                db.CheckEventNotifications();
+
+                Assert.Equal("no TLS", (string)StandIns.Mails().Single()["subject"]);
+            }
+            finally
+            {
+                TestDb.Exec("UPDATE tblPreferencesPaging SET SMTPPort = 2525, ysnSSL = 1");
+            }
         }
 
         [Fact]
@@ -103,7 +124,7 @@ namespace ServerConsole.Tests
             Assert.Equal(new[] { "one@example.com", "three@example.com", "two@example.com" }, mails.Select(m => (string)m["to"]));
             Assert.Equal("Test mail", (string)mails[0]["subject"]);
             Assert.Contains("Call back", (string)mails[1]["body"]);
-            Assert.Contains("&lt;b&gt;encoded&lt;/b&gt;", (string)mails[2]["body"]);
+            Assert.Contains("<b>encoded</b>", (string)mails[2]["body"]);
             Assert.Empty(TestDb.Queued());
         }
 

@@ -132,14 +132,16 @@ namespace ServerConsole.Tests
         }
 
         [Fact]
-        public void TaskSLA_WritesMinutesToSLAAndQueuesTasks_PendingTasksGetNone()
+        public void TaskSLA_WritesMinutesToSLAAndQueuesTasksPastDeadlineAndThreshold_PendingTasksGetNone()
         {
-            int ev = TestDb.Definition(21);
+            int ev = TestDb.Definition(21, numberField: 30);
             TestDb.Exec("INSERT INTO tblPriorityCodes (PriorityID, PriorityDescription, StdCompletion) VALUES (1, 'Normal', 4)");
             TestDb.Exec("INSERT INTO tblServiceStatus (lngID, sStatusName) VALUES (1, 'Open'), (5, 'Pending')");
             Task(1, DateTime.Today, created: DateTime.Now.AddHours(-1));
             Task(2, DateTime.Today, created: DateTime.Now.AddHours(-1), status: 5);
             Task(3, null);
+            Task(4, DateTime.Today, created: DateTime.Now.AddHours(-5));      // 60 minutes past its 4-hour SLA
+            Task(5, DateTime.Today, created: DateTime.Now.AddHours(-4.25));   // 15 minutes past: inside the 30
             TestDb.Exec("INSERT INTO tblservicetaskextension (lngTaskID, lngTimeToSLA) VALUES (2, 99)");
 
             db.TaskSLA();
@@ -147,7 +149,7 @@ namespace ServerConsole.Tests
             int minutes = Convert.ToInt32(TestDb.Scalar("SELECT lngTimeToSLA FROM tblservicetaskextension WHERE lngTaskID = 1"));
             Assert.InRange(minutes, 178, 181);
             Assert.Equal(DBNull.Value, TestDb.Scalar("SELECT lngTimeToSLA FROM tblservicetaskextension WHERE lngTaskID = 2"));
-            Assert.Equal(new[] { ev + "/4/1", ev + "/4/2" }, TestDb.Queued());
+            Assert.Equal(new[] { ev + "/4/4" }, TestDb.Queued());
         }
     }
 }

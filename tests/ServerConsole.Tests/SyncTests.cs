@@ -63,21 +63,23 @@ namespace ServerConsole.Tests
             Meter(71, 710, "Total", 100, DateTime.Today.AddDays(-10));
             Meter(72, 720, "Total", 100, DateTime.Today.AddDays(-10));
             Meter(73, 730, "Total", null, null);
-            TestDb.Exec("INSERT INTO tblServiceEquipmentContract (lngSECID, lngSEID, ysnActive, ysnCancelled) VALUES (1, 72, 1, 0)");
-            TestDb.Exec("INSERT INTO tblServiceEquipmentContractMeterBilling (lngSECID, dtmBillDate) VALUES (1, ?)", DateTime.Today.AddDays(-2));
-            TestDb.Exec("INSERT INTO tblServiceEquipmentContractMeter (lngSECID, intNumDaysCallBuffer) VALUES (1, 5)");
+            Meter(74, 740, "Total", 100, DateTime.Today.AddDays(-40));
+            TestDb.Exec("INSERT INTO tblServiceEquipmentContract (lngSECID, lngSEID, ysnActive, ysnCancelled) VALUES (1, 72, 1, 0), (2, 74, 1, 0)");
+            TestDb.Exec("INSERT INTO tblServiceEquipmentContractMeterBilling (lngSECID, dtmBillDate) VALUES (1, ?), (2, ?)", DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-20));
+            TestDb.Exec("INSERT INTO tblServiceEquipmentContractMeter (lngSECID, intNumDaysCallBuffer) VALUES (1, 5), (2, 5)");
             Readings(
                 Reading("NOPE", "Total", 1, DateTime.Today),        // serial not found
                 Reading("SN-70", "Color", 1, DateTime.Today),       // meter not found
                 Reading("SN-70", "Total", 900, DateTime.Today),     // lower than the stored reading
                 Reading("SN-71", "Total", 150, DateTime.Today),     // inside the 30-day reading period
                 Reading("SN-72", "Total", 150, DateTime.Today),     // inside the contract's call buffer
-                Reading("SN-73", "Total", 5, DateTime.Today));      // first reading of the meter
+                Reading("SN-73", "Total", 5, DateTime.Today),       // first reading of the meter
+                Reading("SN-74", "Total", 150, DateTime.Today));    // outside the contract's call buffer
 
             db.CheckNewMeterReadingWebService();
 
             var statuses = StandIns.Meter()[User]["Readings"].Select(r => (int)r["Data"]["LngStatus"]).ToArray();
-            Assert.Equal(new[] { 4, 5, 6, 10, 3, 3 }, statuses);
+            Assert.Equal(new[] { 4, 5, 6, 10, 3, 3, 9 }, statuses);
             Assert.Equal(2L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(*) FROM tblServiceEquipmentMeterReading WHERE dtmReadingDate = ?", DateTime.Today)));
         }
 
@@ -85,18 +87,20 @@ namespace ServerConsole.Tests
         public void RunInitialCheckWebService_UploadsTheActiveEquipmentTheServiceLacks()
         {
             TestDb.Exec("INSERT INTO tblServiceEquipment (strSerialNumber, ysnActive) VALUES ('SN-1', 1), ('SN-2', 1), ('SN-3', 0)");
-            StandIns.Meter(new JObject { [User] = new JObject { ["Equipment"] = new JArray(new JObject { ["StrSerialNumber"] = "SN-1", ["YsnActive"] = true }) } });
 
+            db.RunInitialCheckWebService();   // the service holds none yet
+            TestDb.Exec("INSERT INTO tblServiceEquipment (strSerialNumber, ysnActive) VALUES ('SN-4', 1)");
             db.RunInitialCheckWebService();
 
             var held = StandIns.Meter()[User]["Equipment"].Select(e => (string)e["StrSerialNumber"]).ToArray();
-            Assert.Equal(new[] { "SN-1", "SN-2" }, held);
+            Assert.Equal(new[] { "SN-1", "SN-2", "SN-4" }, held);
         }
 
         [Fact]
         public void EmailManager_AddsTheReplyAsCustomerNoteQueuesNoteEventsAndAcknowledges()
         {
             int ev = TestDb.Definition(12);
+            TestDb.Exec("UPDATE tblEventDefinitions SET ysnActive = 0 WHERE lngEventID = ?", TestDb.Definition(12));
             TestDb.Exec("INSERT INTO tblServiceTask (lngServiceTaskID, strServiceTaskNumber) VALUES (7, 'T-1007')");
             TestDb.Exec("INSERT INTO tblCustomerNote (NoteID, CustomerID, sSubject, intSystemAreaID, sRecordLinkID) VALUES (5, 'ACME', 'Paper jam', 4, '7')");
             StandIns.Meter(new JObject { [User] = new JObject { ["TaskEmails"] = new JArray(new JObject {
@@ -117,30 +121,34 @@ namespace ServerConsole.Tests
         public void GetLatestEmailStatus_LogsEachEventAndUpdatesTheRecordOfItsArea()
         {
             TestDb.Exec("INSERT INTO tblServiceTask (lngServiceTaskID, sEmailStatusUser) VALUES (7, 'admin')");
-            TestDb.Exec("INSERT INTO tblSalesOrder (lngID) VALUES (3)");
+            TestDb.Exec("INSERT INTO tblSalesOrder (lngID) VALUES (3), (8)");
             string events = new JArray(
                 new JObject { ["LicenseId"] = db.MSUserID, ["AreaId"] = 4, ["LinkId"] = "7", ["event"] = "delivered",
                               ["EventDateTime"] = "2026-12-14T08:00:00", ["Email"] = "a@example.com", ["EmailSubject"] = "Task" },
                 new JObject { ["LicenseId"] = db.MSUserID, ["AreaId"] = 5, ["LinkId"] = "3", ["event"] = "bounce",
                               ["EventDateTime"] = "2026-12-14T09:00:00", ["Email"] = "b@example.com", ["EmailSubject"] = "Order" },
                 new JObject { ["LicenseId"] = db.MSUserID + 1, ["AreaId"] = 4, ["LinkId"] = "7", ["event"] = "open",
-                              ["EventDateTime"] = "2026-12-14T10:00:00", ["Email"] = "c@example.com", ["EmailSubject"] = "Other" }).ToString();
+                              ["EventDateTime"] = "2026-12-14T10:00:00", ["Email"] = "c@example.com", ["EmailSubject"] = "Other" },
+                new JObject { ["LicenseId"] = db.MSUserID, ["AreaId"] = 9, ["LinkId"] = "8", ["event"] = "open",   // an area with no record
+                              ["EventDateTime"] = "2026-12-14T11:00:00", ["Email"] = "d@example.com", ["EmailSubject"] = "Note" }).ToString();
             Assert.Equal("200", StandIns.Post("/emails/events", events));
 
             db.GetLatestEmailStatus();
 
-            WaitFor(() => TestDb.Rows("SELECT * FROM tblSalesOrder WHERE intEmailStatus IS NOT NULL").Count == 1);
+            WaitFor(() => TestDb.Rows("SELECT * FROM tblLogEmailActivity").Count == 3);
+            Thread.Sleep(300);
             var log = TestDb.Rows("SELECT AreaId, LinkId, intEmailStatus, sTo FROM tblLogEmailActivity ORDER BY sTo");
-            Assert.Equal(new[] { "4/7/4/a@example.com", "5/3/6/b@example.com" }, log.Select(r => string.Join("/", r)));
+            Assert.Equal(new[] { "4/7/4/a@example.com", "5/3/6/b@example.com", "9/8/7/d@example.com" }, log.Select(r => string.Join("/", r)));
             Assert.Equal(new object[] { 4, new DateTime(2026, 12, 14, 8, 0, 0), DBNull.Value },
                 TestDb.Rows("SELECT intEmailStatus, dtmEmailStatus, sEmailStatusUser FROM tblServiceTask WHERE lngServiceTaskID = 7").Single());
-            Assert.Equal(6, TestDb.Scalar("SELECT intEmailStatus FROM tblSalesOrder WHERE lngID = 3"));
+            Assert.Equal(new[] { "3/6", "8/" }, TestDb.Rows("SELECT lngID, intEmailStatus FROM tblSalesOrder ORDER BY lngID").Select(r => string.Join("/", r)));
         }
 
         [Fact]
         public void GetOptInSMSStatus_SetsSMSStatusFromTheAnswerKeptForEachPhone()
         {
-            TestDb.Exec("INSERT INTO tblProviders (ProviderID, ProviderPhone, SMSStatus) VALUES ('P1', '555-010-0001', NULL), ('P2', '(555) 010-0002', NULL), ('P3', '5550100003', NULL)");
+            // P0's number with its extension is refused by the web API; the others are still updated
+            TestDb.Exec("INSERT INTO tblProviders (ProviderID, ProviderPhone, SMSStatus) VALUES ('P0', '555-010-0000 x12345', NULL), ('P1', '555-010-0001', NULL), ('P2', '(555) 010-0002', NULL), ('P3', '5550100003', NULL)");
             Assert.Equal("200", StandIns.Post("/sms/optin", "phoneNumber=15550100001&answer=stop", "application/x-www-form-urlencoded"));
             Assert.Equal("200", StandIns.Post("/sms/optin", "phoneNumber=15550100002&answer=yes", "application/x-www-form-urlencoded"));
 
@@ -148,7 +156,7 @@ namespace ServerConsole.Tests
 
             WaitFor(() => TestDb.Rows("SELECT * FROM tblProviders WHERE SMSStatus IS NOT NULL").Count == 2);
             Thread.Sleep(300);
-            Assert.Equal(new[] { "P1/2", "P2/1", "P3/" }, TestDb.Rows("SELECT ProviderID, SMSStatus FROM tblProviders ORDER BY ProviderID").Select(r => string.Join("/", r)));
+            Assert.Equal(new[] { "P0/", "P1/2", "P2/1", "P3/" }, TestDb.Rows("SELECT ProviderID, SMSStatus FROM tblProviders ORDER BY ProviderID").Select(r => string.Join("/", r)));
         }
     }
 }
