@@ -127,8 +127,9 @@ namespace MiracleServiceNotification
                                     // The time is rounded to whole minutes half away from zero
                                     // before it is split, so 29.5 minutes becomes 30, and a stored
                                     // 8:00 just below 8 hours still gives 8:00 and not 7:60.
-                                    double hour = Math.Truncate(Math.Round(dbTime * 24 * 60, MidpointRounding.AwayFromZero) / 60);
-                                    double min = Math.Round(dbTime * 24 * 60, MidpointRounding.AwayFromZero) - hour * 60;
+                                    double totalMin = Math.Round(dbTime * 24 * 60, MidpointRounding.AwayFromZero);
+                                    double hour = Math.Truncate(totalMin / 60);
+                                    double min = totalMin - hour * 60;
                                     string strMin;
                                     // Minutes below 10 get a leading zero so 7.05 hours reads
                                     // "7:03" and not "7:3". The hour is never padded, so 9 AM

@@ -755,20 +755,19 @@ namespace MiracleServiceNotification
                 {
                     rtn = Convert.ToString(rdr.GetValue(0).ToString());
                 }
-                rdr.Close();
-                rdr.Dispose();
-                cmd.Dispose();
-                conn.Dispose();
-
                 return rtn;
             }
             catch (Exception ex)
             {
+                WriteError(string.Format("db.getDataField2():  {0}", ex.Message));
+                throw new Exception(string.Format("db.getDataField2(): {0}", ex.Message));
+            }
+            finally
+            {
+                // The reader, command and connection are released on every path.
                 if (rdr != null) rdr.Dispose();
                 cmd.Dispose();
                 conn.Dispose();
-                WriteError(string.Format("db.getDataField2():  {0}", ex.Message));
-                throw new Exception(string.Format("db.getDataField2(): {0}", ex.Message));
             }
         }
 
@@ -796,21 +795,19 @@ namespace MiracleServiceNotification
                     // gives 0.
                     rtn = Convert.ToInt32(rdr.GetValue(0).ToString());
                 }
-                rdr.Close();
-                rdr.Dispose();
-                cmd.Dispose();
-                conn.Dispose();
-
                 return rtn;
             }
             catch (Exception ex)
             {
-                if (rdr != null) rdr.Dispose();
-                cmd.Dispose();
-                conn.Dispose();
                 // The log text names getDataField2 even though the failure happened here.
                 WriteError(string.Format("db.getDataField2():  {0}", ex.Message));
                 throw new Exception(string.Format("db.getDataField2(): {0}", ex.Message));
+            }
+            finally
+            {
+                if (rdr != null) rdr.Dispose();
+                cmd.Dispose();
+                conn.Dispose();
             }
         }
 
