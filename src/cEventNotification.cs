@@ -10,7 +10,7 @@ namespace MiracleServiceNotification
     public class cEventNotification
     {
 
-        public const int EvenAction_Email = 1;
+        public const int EventAction_Email = 1;
 
         /// <summary>
         /// Event type codes are stored as plain ints, so existing values must never be renumbered;

@@ -203,22 +203,22 @@ namespace MiracleServiceNotification
                             // Per De Morgan, this is true when the type is one of 1–9, 11, 14, 16,
                             // 21, 22, 28 or 29, or is enEmailAuthorisationRequest. Those types use
                             // the service task keyword and recipient lists.
-                            if (!(oEventNotification.lngEventTypeID != 1 &&
-                                oEventNotification.lngEventTypeID != 2 &&
-                                oEventNotification.lngEventTypeID != 3 &&
-                                oEventNotification.lngEventTypeID != 4 &&
-                                oEventNotification.lngEventTypeID != 5 &&
-                                oEventNotification.lngEventTypeID != 6 &&
-                                oEventNotification.lngEventTypeID != 7 &&
-                                oEventNotification.lngEventTypeID != 8 &&
-                                oEventNotification.lngEventTypeID != 9 &&
-                                oEventNotification.lngEventTypeID != 11 &&
-                                oEventNotification.lngEventTypeID != 14 &&
-                                oEventNotification.lngEventTypeID != 16 &&
-                                oEventNotification.lngEventTypeID != 21 &&
-                                oEventNotification.lngEventTypeID != 22 &&
-                                oEventNotification.lngEventTypeID != 28 &&
-                                oEventNotification.lngEventTypeID != 29) ||
+                            if (!(oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskCreated &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskModified &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskModifiedByOther &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskCompleted &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskRescheduled &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskWebClosed &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_OverDueTask &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_PartsNeeded &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskAssigned &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_DocumentAdded &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_PartsBelowMin &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskUnassigned &&
+                                oEventNotification.lngEventTypeID != cEventNotification.EventType_TaskSLA &&
+                                oEventNotification.lngEventTypeID != cEventNotification.Task_Cancelled &&
+                                oEventNotification.lngEventTypeID != cEventNotification.Confirm_New_Task &&
+                                oEventNotification.lngEventTypeID != cEventNotification.Upload_Invoice) ||
                                 oEventNotification.lngEventTypeID == (int)enEventType.enEmailAuthorisationRequest)
                             {
                                 recipients = getKeyWordsServiceTaskRecipientList(oEventNotification.sTransactionID);
@@ -254,7 +254,7 @@ namespace MiracleServiceNotification
                             }
 
                             if ((oEventNotification.lngEventTypeID == (int)enEventType.enSTATaskNoteChanged ||
-                                oEventNotification.lngEventTypeID == (int)enEventType.enSTATaskNoteNew) && oEventNotification.intAreaID == 4)
+                                oEventNotification.lngEventTypeID == (int)enEventType.enSTATaskNoteNew) && oEventNotification.intAreaID == cEventNotification.SYS_TASK)
                             {
                                 fields = getKeyWordsServiceTaskNote(oEventNotification.sTransactionID);
                                 recipients = getKeyWordsServiceTaskNoteRecipientList(oEventNotification.sTransactionID);
@@ -556,7 +556,7 @@ namespace MiracleServiceNotification
                                     attachments.Add(AttachmentString);
                                 }
 
-                                if (oEventNotification.lngActionID == 1 || oEventNotification.lngActionID == 0)
+                                if (oEventNotification.lngActionID == cEventNotification.EventAction_Email || oEventNotification.lngActionID == 0)
                                 {
                                     // The returned task is never awaited. Send failures after this
                                     // point do not reach the catch below, and the notification is
@@ -750,7 +750,7 @@ namespace MiracleServiceNotification
                             foreach(int n in list)
                             {
                                 sql = String.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})",
-                                   1, notification.lngEventID, DateTime.Now, "Server Console", n, s_dateChar, 3);
+                                   cEventNotification.EventAction_Email, notification.lngEventID, DateTime.Now, "Server Console", n, s_dateChar, cEventNotification.SYS_SEC);
 
                                 OleDbCommand cmd1 = new OleDbCommand(sql, conn);
                                 try

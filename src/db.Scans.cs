@@ -229,7 +229,7 @@ namespace MiracleServiceNotification
                                 // runs add another row until a PM task exists or the due date
                                 // moves. One failed insert is logged and does not stop the rest.
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {
@@ -629,7 +629,7 @@ namespace MiracleServiceNotification
                             foreach (int iTaskID in lTasks)
                             {
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {
@@ -790,7 +790,7 @@ namespace MiracleServiceNotification
                             foreach (int iTaskID in lTasks)
                             {
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceTask);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {

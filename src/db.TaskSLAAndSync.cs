@@ -31,11 +31,10 @@ namespace MiracleServiceNotification
                 try
                 {
                     conn.Open();
-                    int _type = 21;
 
                     // Event type 21 selects the active SLA event definitions. Each one is
                     // processed against every open task below.
-                    string qsob = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField,  tblEventDefinitions.lngActionID FROM tblEventDefinitions   WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + _type.ToString();
+                    string qsob = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField,  tblEventDefinitions.lngActionID FROM tblEventDefinitions   WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + cEventNotification.EventType_TaskSLA;
                     OleDbCommand commGetEvent = new OleDbCommand(qsob, conn);
 
                     using (OleDbDataReader dr = commGetEvent.ExecuteReader())
@@ -260,12 +259,12 @@ namespace MiracleServiceNotification
 
                                 foreach (int itk in taskId)
                                 {
-                                    if (tod.lngActionID == 1) // popup notification
+                                    if (tod.lngActionID == cEventNotification.EventAction_Email)
                                     {
                                         // Only action 1 writes a row here. s_dateChar wraps the
                                         // timestamp as a date literal, the task id goes in as
                                         // sTransactionID, and the area is fixed at 4.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", 1, tod.lngEventID, DateTime.Now, "Server Console", itk, s_dateChar, 4);
+                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, tod.lngEventID, DateTime.Now, "Server Console", itk, s_dateChar, cEventNotification.SYS_TASK);
                                         OleDbCommand comx = new OleDbCommand(qrx, conn);
                                         try
                                         {
@@ -418,7 +417,7 @@ namespace MiracleServiceNotification
                                     // Check for User Defined Events
                                     string qry2 = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.lngActionID " +
                                         " FROM tblEventDefinitions " +
-                                        " WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + 12.ToString();
+                                        " WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + cEventNotification.EventType_NoteAdded;
 
                                     OleDbCommand cmd2 = new OleDbCommand(qry2, conn);
                                     List<cEventNotification> ods = new List<cEventNotification>();
@@ -445,7 +444,7 @@ namespace MiracleServiceNotification
                                     {
                                         // Unlike TaskSLA, every action id is written. The
                                         // transaction id is the newly created note's id.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", tod.lngActionID, tod.lngEventID, DateTime.Now, "Server Console", obn, s_dateChar, 4);
+                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", tod.lngActionID, tod.lngEventID, DateTime.Now, "Server Console", obn, s_dateChar, cEventNotification.SYS_TASK);
                                         OleDbCommand comx2 = new OleDbCommand(qrx, conn);
                                         try
                                         {
@@ -757,27 +756,27 @@ namespace MiracleServiceNotification
                         // update main transaction
                         switch (s.AreaId)
                         {
-                            case 6:
+                            case cEventNotification.SYS_INV:
                                 sTableName = "tblInvoice";
                                 sWhere = "lngID = ?";
                                 break;
 
-                            case 7:
+                            case cEventNotification.SYS_PO:
                                 sTableName = "tblPO";
                                 sWhere = "strPONumber = ?";
                                 break;
 
-                            case 5:
+                            case cEventNotification.SYS_SO:
                                 sTableName = "tblSalesOrder";
                                 sWhere = "lngID = ?";
                                 break;
 
-                            case 3:
+                            case cEventNotification.SYS_SEC:
                                 sTableName = "tblServiceEquipmentContract";
                                 sWhere = "lngSECID = ?";
                                 break;
 
-                            case 4:
+                            case cEventNotification.SYS_TASK:
                                 sTableName = "tblServiceTask";
                                 sWhere = "lngServiceTaskID = ?";
                                 break;
