@@ -175,12 +175,12 @@ namespace MiracleServiceNotification
                             }
                             dict.Add("|EquipDesc|", sEquipDesc);
 
-                            string sComponent = string.Empty;
+                            string sManufacturer = string.Empty;
                             if (rdr["strManufacturer"] != DBNull.Value)
                             {
-                                sComponent = rdr["strManufacturer"].ToString();
+                                sManufacturer = rdr["strManufacturer"].ToString();
                             }
-                            dict.Add("|MANUFACTURER|", sComponent);
+                            dict.Add("|MANUFACTURER|", sManufacturer);
 
                             string sLastPMDate = string.Empty;
                             if (rdr["dtmPMLastDate"] != DBNull.Value)
@@ -192,11 +192,11 @@ namespace MiracleServiceNotification
                             dict.Add("|LASTPMDATE|", sLastPMDate);
 
                             // lngPMDays drives |PMCalDate| only. It is read before the period
-                            // lookup below, which may overwrite sendPMDays.
-                            Int32 sendPMDays = 0;
+                            // lookup below, which may overwrite iPMDays.
+                            Int32 iPMDays = 0;
                             if (rdr["lngPMDays"] != DBNull.Value)
                             {
-                                sendPMDays = Convert.ToInt32(rdr["lngPMDays"]);
+                                iPMDays = Convert.ToInt32(rdr["lngPMDays"]);
                             }
 
                             // |PMCalDate| is the last PM date plus lngPMDays. Example: last PM 1/1
@@ -206,7 +206,7 @@ namespace MiracleServiceNotification
                             if (rdr["dtmPMLastDate"] != DBNull.Value)
                             {
                                 DateTime dtmPMCal = Convert.ToDateTime(rdr["dtmPMLastDate"]);
-                                dtmPMCal = dtmPMCal.AddDays(sendPMDays);
+                                dtmPMCal = dtmPMCal.AddDays(iPMDays);
                                 sPMCal = dtmPMCal.ToString();
                             }
                             dict.Add("|PMCalDate|", sPMCal);
@@ -221,14 +221,14 @@ namespace MiracleServiceNotification
                             {
                                 // The reset is needed so that an unknown period yields 0 rather
                                 // than silently keeping lngPMDays.
-                                sendPMDays = 0;
+                                iPMDays = 0;
                                 try
                                 {
                                     // The period text is trimmed before lookup, so "Monthly "
                                     // matches "Monthly". A missing key throws
                                     // KeyNotFoundException. The empty catch leaves 0, which makes
                                     // |NEXTPMDATE| equal the last PM date.
-                                    sendPMDays = cEventNotification.dic_periodDays[rdr["strPMPeriod"].ToString().Trim()];
+                                    iPMDays = cEventNotification.dic_periodDays[rdr["strPMPeriod"].ToString().Trim()];
                                 } catch { }
                                 
                             }
@@ -236,18 +236,18 @@ namespace MiracleServiceNotification
                             // This is the same calculation as |PMCalDate| but with the
                             // period-based day count. Example: last PM 1/1, lngPMDays 90, and a
                             // period mapped to 30 gives |PMCalDate| 4/1 and |NEXTPMDATE| 1/31.
-                            string sPrevPMDate = string.Empty;
+                            string sNextPMDate = string.Empty;
                             if (rdr["dtmPMLastDate"] != DBNull.Value)
                             {
                                 DateTime dtmPMCal = Convert.ToDateTime(rdr["dtmPMLastDate"]);
-                                dtmPMCal = dtmPMCal.AddDays(sendPMDays);
-                                sPrevPMDate = dtmPMCal.ToString();
+                                dtmPMCal = dtmPMCal.AddDays(iPMDays);
+                                sNextPMDate = dtmPMCal.ToString();
                             }
-                            dict.Add("|NEXTPMDATE|", sPrevPMDate);
+                            dict.Add("|NEXTPMDATE|", sNextPMDate);
 
                             // |PMDays| reports the day count actually used for |NEXTPMDATE|, not
                             // necessarily lngPMDays.
-                            dict.Add("|PMDays|", sendPMDays.ToString());
+                            dict.Add("|PMDays|", iPMDays.ToString());
 
                             string sUnitID = string.Empty;
                             if (rdr["strUnitID"] != DBNull.Value)
@@ -759,7 +759,7 @@ namespace MiracleServiceNotification
         {
             // "0" marks "no linked task found". It stays "0" when the note is missing, the link is
             // null, or the query fails.
-            string sTaskNumber = "0";
+            string sTaskID = "0";
             string sNotes = string.Empty;
 
             using (OleDbConnection cn = new OleDbConnection(db.ConnectionString))
@@ -777,7 +777,7 @@ namespace MiracleServiceNotification
                         {
                             if (rdr["sRecordLinkID"] != DBNull.Value)
                             {
-                                sTaskNumber = rdr["sRecordLinkID"].ToString();
+                                sTaskID = rdr["sRecordLinkID"].ToString();
                             }
                             if (rdr["memNote"] != DBNull.Value)
                             {
@@ -797,9 +797,9 @@ namespace MiracleServiceNotification
             }
 
             // A link value that is literally "0" is treated the same as no link.
-            if (sTaskNumber != "0")
+            if (sTaskID != "0")
             {
-                Dictionary<string, string> dict = db.getKeyWordsServiceTask(sTaskNumber);
+                Dictionary<string, string> dict = db.getKeyWordsServiceTask(sTaskID);
                 // |NOTEBODY| is added only on this path. In the fallback path the table has no
                 // note text.
                 dict.Add("|NOTEBODY|", sNotes);
@@ -818,7 +818,7 @@ namespace MiracleServiceNotification
         /// </summary>
         public static Dictionary<string, string> getKeyWordsServiceTaskNoteRecipientList(string strTransactionID)
         {
-            string sTaskNumber = "0";
+            string sTaskID = "0";
 
             using (OleDbConnection cn = new OleDbConnection(db.ConnectionString))
             {
@@ -835,7 +835,7 @@ namespace MiracleServiceNotification
                         {
                             if (rdr["sRecordLinkID"] != DBNull.Value)
                             {
-                                sTaskNumber = rdr["sRecordLinkID"].ToString();
+                                sTaskID = rdr["sRecordLinkID"].ToString();
                             }
                         }
                     }
@@ -850,9 +850,9 @@ namespace MiracleServiceNotification
                 }
             }
 
-            if (sTaskNumber != "0")
+            if (sTaskID != "0")
             {
-                Dictionary<string, string> dict = getKeyWordsServiceTaskRecipientList(sTaskNumber);
+                Dictionary<string, string> dict = getKeyWordsServiceTaskRecipientList(sTaskID);
                 return dict;
             }
             else

@@ -311,28 +311,28 @@ namespace MiracleServiceNotification
                             {
                                 try
                                 {
-                                    Dictionary<string, string> Fields = new Dictionary<string, string>();
+                                    Dictionary<string, string> orderFields = new Dictionary<string, string>();
                                     string text = oEventNotification.sText;
 
                                     int commentindex = text.IndexOf("|ORDERCOMMENTS:");
-                                    int tech = text.IndexOf("|TECHNAME:");
-                                    string t1 = text.Substring(0, commentindex) + text.Substring(tech, ((text.Length) - tech));
-                                    string commentTxt = oEventNotification.sText.Substring(commentindex, tech - commentindex);
-                                    string[] CustomerRelationParts = t1.Split(new char[] { '|' });
-                                    foreach (string s2 in CustomerRelationParts)
+                                    int techIndex = text.IndexOf("|TECHNAME:");
+                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, ((text.Length) - techIndex));
+                                    string commentTxt = oEventNotification.sText.Substring(commentindex, techIndex - commentindex);
+                                    string[] parts = textWithoutComments.Split(new char[] { '|' });
+                                    foreach (string part in parts)
                                     {
                                         try
                                         {
-                                            string[] s1 = s2.Split(new char[] { ':' });
-                                            string s3 = string.Format("|{0}|", s1[0]);
-                                            string s4 = s1[1];
+                                            string[] keyValue = part.Split(new char[] { ':' });
+                                            string fieldKey = string.Format("|{0}|", keyValue[0]);
+                                            string fieldValue = keyValue[1];
                                             // A value containing colons is joined back together.
                                             // For example, "TIME:10:30" gives |TIME| = 10:30.
-                                            if (s1.Length > 2)
+                                            if (keyValue.Length > 2)
                                             {
-                                                s4 = String.Join(":", s1.Skip(1));
+                                                fieldValue = String.Join(":", keyValue.Skip(1));
                                             }
-                                            Fields.Add(s3, s4);
+                                            orderFields.Add(fieldKey, fieldValue);
                                         }
                                         catch
                                         {
@@ -340,17 +340,17 @@ namespace MiracleServiceNotification
                                         }
                                     }
 
-                                    int ColsLen = "|ORDERCOMMENTS:".Length;
-                                    string ord = commentTxt.Substring(ColsLen, commentTxt.Length - ColsLen);
-                                    Fields.Add("|ORDERCOMMENTS|", ord);
+                                    int markerLength = "|ORDERCOMMENTS:".Length;
+                                    string orderComments = commentTxt.Substring(markerLength, commentTxt.Length - markerLength);
+                                    orderFields.Add("|ORDERCOMMENTS|", orderComments);
 
-                                    foreach (string key in Fields.Keys)
+                                    foreach (string key in orderFields.Keys)
                                     {
                                         // Values are substituted here, before the generic fields
                                         // pass below, so the WMS keys win over any same-named key
                                         // in fields.
-                                        oEventNotification.sEmailBody = oEventNotification.sEmailBody.Replace(key, Fields[key]);
-                                        oEventNotification.sEmailSubject = oEventNotification.sEmailSubject.Replace(key, Fields[key]);
+                                        oEventNotification.sEmailBody = oEventNotification.sEmailBody.Replace(key, orderFields[key]);
+                                        oEventNotification.sEmailSubject = oEventNotification.sEmailSubject.Replace(key, orderFields[key]);
                                     }
                                 }catch (Exception)
                                 {
@@ -361,30 +361,30 @@ namespace MiracleServiceNotification
                             {
                                 try
                                 {
-                                    Dictionary<string, string> Fields = new Dictionary<string, string>();
+                                    Dictionary<string, string> orderFields = new Dictionary<string, string>();
                                     string text = oEventNotification.sText;
 
                                     // The marker is searched without its leading pipe here, and
                                     // the tail runs to the end of the string, so nothing is
-                                    // trimmed. The cut keeps the pipe before ORDERCOMMENTS in t1,
-                                    // which only adds an empty segment.
+                                    // trimmed. The cut keeps the pipe before ORDERCOMMENTS in
+                                    // textWithoutComments, which only adds an empty segment.
                                     int commentindex = text.IndexOf("ORDERCOMMENTS:");
-                                    int tech = text.IndexOf("|TECHNAME:");
-                                    string t1 = text.Substring(0, commentindex) + text.Substring(tech, ((text.Length) - tech));
-                                    string commentTxt = oEventNotification.sText.Substring(commentindex, tech - commentindex);
-                                    string[] CustomerRelationParts = t1.Split(new char[] { '|' });
-                                    foreach (string s2 in CustomerRelationParts)
+                                    int techIndex = text.IndexOf("|TECHNAME:");
+                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, ((text.Length) - techIndex));
+                                    string commentTxt = oEventNotification.sText.Substring(commentindex, techIndex - commentindex);
+                                    string[] parts = textWithoutComments.Split(new char[] { '|' });
+                                    foreach (string part in parts)
                                     {
                                         try
                                         {
-                                            string[] s1 = s2.Split(new char[] { ':' });
-                                            string s3 = string.Format("|{0}|", s1[0]);
-                                            string s4 = s1[1];
-                                            if (s1.Length > 2)
+                                            string[] keyValue = part.Split(new char[] { ':' });
+                                            string fieldKey = string.Format("|{0}|", keyValue[0]);
+                                            string fieldValue = keyValue[1];
+                                            if (keyValue.Length > 2)
                                             {
-                                                s4 = String.Join(":", s1.Skip(1));
+                                                fieldValue = String.Join(":", keyValue.Skip(1));
                                             }
-                                            Fields.Add(s3, s4);
+                                            orderFields.Add(fieldKey, fieldValue);
                                         }
                                         catch
                                         {
@@ -392,14 +392,14 @@ namespace MiracleServiceNotification
                                         }
                                     }
 
-                                    int ColsLen = "ORDERCOMMENTS:".Length;
-                                    string ord = commentTxt.Substring(ColsLen, commentTxt.Length - ColsLen);
-                                    Fields.Add("|ORDERCOMMENTS|", ord);
+                                    int markerLength = "ORDERCOMMENTS:".Length;
+                                    string orderComments = commentTxt.Substring(markerLength, commentTxt.Length - markerLength);
+                                    orderFields.Add("|ORDERCOMMENTS|", orderComments);
 
-                                    foreach (string key in Fields.Keys)
+                                    foreach (string key in orderFields.Keys)
                                     {
-                                        oEventNotification.sEmailBody = oEventNotification.sEmailBody.Replace(key, Fields[key]);
-                                        oEventNotification.sEmailSubject = oEventNotification.sEmailSubject.Replace(key, Fields[key]);
+                                        oEventNotification.sEmailBody = oEventNotification.sEmailBody.Replace(key, orderFields[key]);
+                                        oEventNotification.sEmailSubject = oEventNotification.sEmailSubject.Replace(key, orderFields[key]);
                                     }
                                 }
                                 catch (Exception)

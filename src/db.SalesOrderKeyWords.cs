@@ -18,10 +18,10 @@ namespace MiracleServiceNotification
         public static Dictionary<string, string> getKeyWordsSalesOrder(string sTransactionID)
         {
             // Build the keyword list
-            Dictionary<string, string> LRecipientKeyWords = new Dictionary<string, string>();
+            Dictionary<string, string> LKeyWords = new Dictionary<string, string>();
 
             // Always save the salesorder number
-            LRecipientKeyWords.Add("|SONO|", sTransactionID);
+            LKeyWords.Add("|SONO|", sTransactionID);
 
             using (OleDbConnection conn = new OleDbConnection(ConnectionString))
             {
@@ -52,23 +52,23 @@ namespace MiracleServiceNotification
                             // Get Bill To Attention
                             if (readerCustomer["strAttention"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|BILLTOATTEN|", readerCustomer["strAttention"].ToString());
+                                LKeyWords.Add("|BILLTOATTEN|", readerCustomer["strAttention"].ToString());
                             }
 
                             if (readerCustomer["sCreatedUser"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|CREATEDUSER|", readerCustomer["sCreatedUser"].ToString());
+                                LKeyWords.Add("|CREATEDUSER|", readerCustomer["sCreatedUser"].ToString());
                             }
                             if (readerCustomer["strRequesterEmail"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|REQUESTEREMAIL|", readerCustomer["strRequesterEmail"].ToString());
+                                LKeyWords.Add("|REQUESTEREMAIL|", readerCustomer["strRequesterEmail"].ToString());
                             }
-                            else LRecipientKeyWords.Add("|REQUESTEREMAIL|", "N/A");
+                            else LKeyWords.Add("|REQUESTEREMAIL|", "N/A");
                             if (readerCustomer["strPhoneNumber"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|REQUESTERPHONE|", readerCustomer["strPhoneNumber"].ToString());
+                                LKeyWords.Add("|REQUESTERPHONE|", readerCustomer["strPhoneNumber"].ToString());
                             }
-                            else LRecipientKeyWords.Add("|REQUESTERPHONE|", "N/A");
+                            else LKeyWords.Add("|REQUESTERPHONE|", "N/A");
 
                             // Starts as "N/A" and is replaced or extended by the name parts. A
                             // missing first name with a present last name gives "N/A Smith".
@@ -81,7 +81,7 @@ namespace MiracleServiceNotification
                             {
                                 sRequester += " " + readerCustomer["LastName"].ToString();
                             }
-                            LRecipientKeyWords.Add("|REQUESTER|", sRequester);
+                            LKeyWords.Add("|REQUESTER|", sRequester);
 
                             // Get Customer ship to ID
                             if (readerCustomer["CustomerID"] != DBNull.Value)
@@ -89,87 +89,87 @@ namespace MiracleServiceNotification
                                 sCustomerID = readerCustomer["CustomerID"].ToString();
                                 // sCustomerID is kept outside the reader because the bill-to query
                                 // runs after this reader is closed.
-                                LRecipientKeyWords.Add("|SHIPTO|", readerCustomer["CustomerID"].ToString());
+                                LKeyWords.Add("|SHIPTO|", readerCustomer["CustomerID"].ToString());
                             }
 
                             // Get Customer Name
                             if (readerCustomer["CompanyName"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|CUSTOMERNAME|", readerCustomer["CompanyName"].ToString());
+                                LKeyWords.Add("|CUSTOMERNAME|", readerCustomer["CompanyName"].ToString());
                                 // The ship-to customer's company name fills both tags, since the
                                 // order is joined to tblCustomers through strShipTo.
-                                LRecipientKeyWords.Add("|SHIPTONAME|", readerCustomer["CompanyName"].ToString());
+                                LKeyWords.Add("|SHIPTONAME|", readerCustomer["CompanyName"].ToString());
                             }
 
                             // Get Product Salesperson
                             if (readerCustomer["strSalesperson"] != DBNull.Value) {
-                                LRecipientKeyWords.Add("|SALESPERSON|", readerCustomer["strSalesperson"].ToString()); }
-                            else LRecipientKeyWords.Add("|SALESPERSON|", "N/A");
+                                LKeyWords.Add("|SALESPERSON|", readerCustomer["strSalesperson"].ToString()); }
+                            else LKeyWords.Add("|SALESPERSON|", "N/A");
 
                             // Get Customer PO
                             if (readerCustomer["strCustomerPO"] != DBNull.Value) {
-                                LRecipientKeyWords.Add("|CUSTOMERPO|", readerCustomer["strCustomerPO"].ToString());
-                            } else LRecipientKeyWords.Add("|CUSTOMERPO|","N/A");
+                                LKeyWords.Add("|CUSTOMERPO|", readerCustomer["strCustomerPO"].ToString());
+                            } else LKeyWords.Add("|CUSTOMERPO|","N/A");
 
                             // Get Shipto Email
                             if (readerCustomer["EMail"] != DBNull.Value) {
-                                LRecipientKeyWords.Add("|CUSTOMERSHIPTOEMAIL|", readerCustomer["EMail"].ToString());
-                            } else LRecipientKeyWords.Add("|CUSTOMERSHIPTOEMAIL|", "");
+                                LKeyWords.Add("|CUSTOMERSHIPTOEMAIL|", readerCustomer["EMail"].ToString());
+                            } else LKeyWords.Add("|CUSTOMERSHIPTOEMAIL|", "");
 
                             // Get Shipto Fax
                             if (readerCustomer["Fax"] != DBNull.Value) {
-                                LRecipientKeyWords.Add("|CUSTOMERSHIPTOFAX|", readerCustomer["Fax"].ToString());
-                            } else LRecipientKeyWords.Add("|CUSTOMERSHIPTOFAX|", "");
+                                LKeyWords.Add("|CUSTOMERSHIPTOFAX|", readerCustomer["Fax"].ToString());
+                            } else LKeyWords.Add("|CUSTOMERSHIPTOFAX|", "");
 
                             // Get Product Salesperson
                             if (readerCustomer["strSalesperson"] != DBNull.Value) {
                                 // The same salesperson value as "|SALESPERSON|", published under a
                                 // second tag name.
-                                LRecipientKeyWords.Add("|PRODUCTSALESPERSON|", readerCustomer["strSalesperson"].ToString());
-                            } else LRecipientKeyWords.Add("|PRODUCTSALESPERSON|", "N/A");
+                                LKeyWords.Add("|PRODUCTSALESPERSON|", readerCustomer["strSalesperson"].ToString());
+                            } else LKeyWords.Add("|PRODUCTSALESPERSON|", "N/A");
 
                             // Get Customer Address1, create Recipient tag and add to list
                             string sAddress = "";
                             if (readerCustomer["Address1"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|SHIPTOADDRESS1|", readerCustomer["Address1"].ToString());
+                                LKeyWords.Add("|SHIPTOADDRESS1|", readerCustomer["Address1"].ToString());
                                 sAddress = readerCustomer["Address1"].ToString();
                             }
-                            else LRecipientKeyWords.Add("|SHIPTOADDRESS1|", "");
+                            else LKeyWords.Add("|SHIPTOADDRESS1|", "");
 
                             // Get Customer Address2, create Recipient tag and add to list
                             if (readerCustomer["Address2"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|SHIPTOADDRESS2|", readerCustomer["Address2"].ToString());
+                                LKeyWords.Add("|SHIPTOADDRESS2|", readerCustomer["Address2"].ToString());
                                 // The two address lines are joined with an HTML line break for
                                 // HTML mail bodies, e.g. "1 Main St<br/>Suite 2". The break is
                                 // only added when Address2 is non-null, even if Address1 is empty.
                                 sAddress += "<br/>";
                                 sAddress += readerCustomer["Address2"].ToString();
                             }
-                            else LRecipientKeyWords.Add("|SHIPTOADDRESS2|", "");
-                            LRecipientKeyWords.Add("|SHIPTOADDRESS|", sAddress);
+                            else LKeyWords.Add("|SHIPTOADDRESS2|", "");
+                            LKeyWords.Add("|SHIPTOADDRESS|", sAddress);
 
                             // Get Customer City, create Recipient tag and add to list
                             if (readerCustomer["City"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|SHIPTOCITY|", readerCustomer["City"].ToString());
+                                LKeyWords.Add("|SHIPTOCITY|", readerCustomer["City"].ToString());
                             }
-                            else LRecipientKeyWords.Add("|SHIPTOCITY|", "");
+                            else LKeyWords.Add("|SHIPTOCITY|", "");
 
                             // Get Customer State, create Recipient tag and add to list
                             if (readerCustomer["State"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|SHIPTOSTATE|", readerCustomer["State"].ToString());
+                                LKeyWords.Add("|SHIPTOSTATE|", readerCustomer["State"].ToString());
                             }
-                            else LRecipientKeyWords.Add("|SHIPTOSTATE|", "");
+                            else LKeyWords.Add("|SHIPTOSTATE|", "");
 
                             // Get Customer ZipCode, create Recipient tag and add to list
                             if (readerCustomer["ZipCode"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|SHIPTOZIP|", readerCustomer["ZipCode"].ToString());
+                                LKeyWords.Add("|SHIPTOZIP|", readerCustomer["ZipCode"].ToString());
                             }
-                            else LRecipientKeyWords.Add("|SHIPTOZIP|", "");
+                            else LKeyWords.Add("|SHIPTOZIP|", "");
                         }
                     }
                     // Get Bill-To Information
@@ -188,13 +188,13 @@ namespace MiracleServiceNotification
                             // Get Customer Bill To ID
                             if (readerBill["BillToID"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|BILLTO|", readerBill["BillToID"].ToString());
+                                LKeyWords.Add("|BILLTO|", readerBill["BillToID"].ToString());
                             }
 
                             // Get Customer Bill To Name
                             if (readerBill["CompanyName"] != DBNull.Value)
                             {
-                                LRecipientKeyWords.Add("|BILLTONAME|", readerBill["CompanyName"].ToString());
+                                LKeyWords.Add("|BILLTONAME|", readerBill["CompanyName"].ToString());
                             }
 
                             // Get Customer Bill To Address
@@ -210,7 +210,7 @@ namespace MiracleServiceNotification
                                 // space.
                                 sBTAddress = sBTAddress + " " + readerBill["Address2"].ToString();
                             }
-                            LRecipientKeyWords.Add("|BILLTOADDRESS|", sBTAddress);
+                            LKeyWords.Add("|BILLTOADDRESS|", sBTAddress);
                         }
                     }
                 }
@@ -226,7 +226,7 @@ namespace MiracleServiceNotification
                     conn.Close();
                 }
             }
-            return LRecipientKeyWords;
+            return LKeyWords;
         }
         #endregion
 

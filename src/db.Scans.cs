@@ -68,7 +68,7 @@ namespace MiracleServiceNotification
                                 {
                                     if (reader2["lngSEID"] != DBNull.Value)
                                     {
-                                        int icustInd = 0;
+                                        int iCustomerID = 0;
                                         // These defaults apply to NULL columns. A NULL last date
                                         // means "now", which puts the due date a full interval
                                         // ahead.
@@ -79,7 +79,7 @@ namespace MiracleServiceNotification
                                         int iSEID = Convert.ToInt32(reader2["lngSEID"]);
                                         if (reader2["lngCustomerID"] != DBNull.Value)
                                         {
-                                            icustInd = Convert.ToInt32(reader2["lngCustomerID"]);
+                                            iCustomerID = Convert.ToInt32(reader2["lngCustomerID"]);
                                         }
                                         if (reader2["intPMFrequencyFlag"] != DBNull.Value)
                                         {
@@ -144,7 +144,7 @@ namespace MiracleServiceNotification
                                                 // equipment's customer must be listed in
                                                 // tblEventDetail for this event. A NULL customer is
                                                 // looked up as 0.
-                                                string sCmd2b = string.Format(@"SELECT * from tblEventDetail  WHERE lngEventID = {0} and lngLinkID = {1} ", eventDefinition.lngEventID, icustInd);
+                                                string sCmd2b = string.Format(@"SELECT * from tblEventDetail  WHERE lngEventID = {0} and lngLinkID = {1} ", eventDefinition.lngEventID, iCustomerID);
                                                 OleDbCommand cmd2b = new OleDbCommand(sCmd2b, con);
                                                 using (OleDbDataReader reader2b = cmd2b.ExecuteReader())
                                                 {
@@ -222,14 +222,14 @@ namespace MiracleServiceNotification
                                 }
                             }
 
-                            foreach (int iTaskID in lSEID)
+                            foreach (int iSEID in lSEID)
                             {
                                 // One row per due equipment item, with its SEID stored as
                                 // sTransactionID. Nothing marks the equipment afterwards, so later
                                 // runs add another row until a PM task exists or the due date
                                 // moves. One failed insert is logged and does not stop the rest.
                                 string sqlCommand = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) " +
-                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
+                                            "VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iSEID, s_dateChar, (int)cEventNotification.Areas.ServiceEquipment);
                                 OleDbCommand _cmd2 = new OleDbCommand(sqlCommand, con);
                                 try
                                 {
@@ -762,19 +762,19 @@ namespace MiracleServiceNotification
                                 {
                                     if (reader2["dtmServiceTaskCreatedDate"] != DBNull.Value)
                                     {
-                                        DateTime dtScheduledDate = Convert.ToDateTime(reader2["dtmServiceTaskCreatedDate"]);
-                                        double dScheduledTime;
-                                        if (reader2["dblServiceTaskCreatedTime"] != DBNull.Value) dScheduledTime = Convert.ToDouble(reader2["dblServiceTaskCreatedTime"]); else dScheduledTime = 0;
+                                        DateTime dtCreatedDate = Convert.ToDateTime(reader2["dtmServiceTaskCreatedDate"]);
+                                        double dCreatedTime;
+                                        if (reader2["dblServiceTaskCreatedTime"] != DBNull.Value) dCreatedTime = Convert.ToDouble(reader2["dblServiceTaskCreatedTime"]); else dCreatedTime = 0;
                                         // The created time is a fraction of a day, scaled to
                                         // hours. Example: 0.25 becomes 6 hours, so 06:00 on the
                                         // created date.
-                                        dScheduledTime = dScheduledTime * 24;
-                                        dtScheduledDate = dtScheduledDate.AddHours(dScheduledTime);
+                                        dCreatedTime = dCreatedTime * 24;
+                                        dtCreatedDate = dtCreatedDate.AddHours(dCreatedTime);
 
                                         // Minutes, not hours: intNumberField is the grace period
                                         // after creation for unassigned tasks. Example: created
                                         // 08:00 with intNumberField 90 becomes due at 09:30.
-                                        DateTime dtNotificationTiming = dtScheduledDate.AddMinutes(eventDefinition.intNumberField);
+                                        DateTime dtNotificationTiming = dtCreatedDate.AddMinutes(eventDefinition.intNumberField);
 
                                         if (DateTime.Now >= dtNotificationTiming)
                                         {

@@ -27,35 +27,35 @@ namespace MiracleServiceNotification
 
             using (OleDbConnection conn = new OleDbConnection(ConnectionString))
             {
-                List<cEventNotification> ods = new List<cEventNotification>();
+                List<cEventNotification> eventDefinitions = new List<cEventNotification>();
                 try
                 {
                     conn.Open();
 
                     // Event type 21 selects the active SLA event definitions. Each one is
                     // processed against every open task below.
-                    string qsob = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField,  tblEventDefinitions.lngActionID FROM tblEventDefinitions   WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + cEventNotification.EventType_TaskSLA;
-                    OleDbCommand commGetEvent = new OleDbCommand(qsob, conn);
+                    string qryEvents = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField,  tblEventDefinitions.lngActionID FROM tblEventDefinitions   WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + cEventNotification.EventType_TaskSLA;
+                    OleDbCommand commGetEvent = new OleDbCommand(qryEvents, conn);
 
                     using (OleDbDataReader dr = commGetEvent.ExecuteReader())
                     {
                         while (dr.Read())
                         {
-                            cEventNotification dob = new cEventNotification();
+                            cEventNotification eventDefinition = new cEventNotification();
                             if (dr["lngEventID"] != DBNull.Value)
                             {
-                                dob.lngEventID = Convert.ToInt32(dr["lngEventID"]);
+                                eventDefinition.lngEventID = Convert.ToInt32(dr["lngEventID"]);
                             }
                             if (dr["intNumberField"] != DBNull.Value)
                             {
-                                dob.intNumberField = Convert.ToInt32(dr["intNumberField"]);
+                                eventDefinition.intNumberField = Convert.ToInt32(dr["intNumberField"]);
                             }
                             if (dr["lngActionID"] != DBNull.Value)
                             {
-                                dob.lngActionID = Convert.ToInt32(dr["lngActionID"]);
+                                eventDefinition.lngActionID = Convert.ToInt32(dr["lngActionID"]);
                             }
 
-                            ods.Add(dob);
+                            eventDefinitions.Add(eventDefinition);
                         }
                     }
 
@@ -75,50 +75,50 @@ namespace MiracleServiceNotification
                         }
                     }
 
-                    if (ods.Count > 0)
+                    if (eventDefinitions.Count > 0)
                     {
-                        foreach (cEventNotification tod in ods)
+                        foreach (cEventNotification eventDefinition in eventDefinitions)
                         {
 
                             try
                             {
                                 // Only {0} appears in the format string, so just the boolean
                                 // literal is used. Only open tasks with a scheduled date are read.
-                                string iqb = string.Format(" SELECT lngServiceTaskID, dtmServiceTaskCreatedDate, dblServiceTaskCreatedTime, dtmServiceTaskScheduledDate, dblServiceTaskScheduledTime, lngpriorityID, dblPendingMins, lngServiceStatusID, ysnSuppressOverdueNotifications  FROM tblServiceTask WHERE ysnOpen = {0}  and dtmServiceTaskScheduledDate is not null ", s_bool_true, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, s_dateChar);
+                                string qryTasks = string.Format(" SELECT lngServiceTaskID, dtmServiceTaskCreatedDate, dblServiceTaskCreatedTime, dtmServiceTaskScheduledDate, dblServiceTaskScheduledTime, lngpriorityID, dblPendingMins, lngServiceStatusID, ysnSuppressOverdueNotifications  FROM tblServiceTask WHERE ysnOpen = {0}  and dtmServiceTaskScheduledDate is not null ", s_bool_true, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, s_dateChar);
 
-                                OleDbCommand cbach = new OleDbCommand(iqb, conn);
+                                OleDbCommand cmdTasks = new OleDbCommand(qryTasks, conn);
 
-                                List<int> taskId = new List<int>();
+                                List<int> taskIds = new List<int>();
 
-                                using (OleDbDataReader drc = cbach.ExecuteReader())
+                                using (OleDbDataReader drTask = cmdTasks.ExecuteReader())
                                 {
-                                    while (drc.Read())
+                                    while (drTask.Read())
                                     {
-                                        if (drc["dtmServiceTaskCreatedDate"] != DBNull.Value)
+                                        if (drTask["dtmServiceTaskCreatedDate"] != DBNull.Value)
                                         {
-                                            DateTime _createdDate = Convert.ToDateTime(drc["dtmServiceTaskCreatedDate"]);
+                                            DateTime _createdDate = Convert.ToDateTime(drTask["dtmServiceTaskCreatedDate"]);
                                             double _createdTime;
-                                            if (drc["dblServiceTaskCreatedTime"] != DBNull.Value)
-                                                _createdTime = Convert.ToDouble(drc["dblServiceTaskCreatedTime"]);
+                                            if (drTask["dblServiceTaskCreatedTime"] != DBNull.Value)
+                                                _createdTime = Convert.ToDouble(drTask["dblServiceTaskCreatedTime"]);
                                             else
                                                 _createdTime = 0;
 
-                                            DateTime _scheduledDate = Convert.ToDateTime(drc["dtmServiceTaskScheduledDate"]);
+                                            DateTime _scheduledDate = Convert.ToDateTime(drTask["dtmServiceTaskScheduledDate"]);
                                             double _scheduledTime;
-                                            if (drc["dblServiceTaskScheduledTime"] != DBNull.Value)
-                                                _scheduledTime = Convert.ToDouble(drc["dblServiceTaskScheduledTime"]);
+                                            if (drTask["dblServiceTaskScheduledTime"] != DBNull.Value)
+                                                _scheduledTime = Convert.ToDouble(drTask["dblServiceTaskScheduledTime"]);
                                             else
                                                 _scheduledTime = 0;
 
                                             int _priorityID = 1;
-                                            if (drc["lngpriorityID"] != DBNull.Value)
-                                                _priorityID = Convert.ToInt32(drc["lngpriorityID"]);
+                                            if (drTask["lngpriorityID"] != DBNull.Value)
+                                                _priorityID = Convert.ToInt32(drTask["lngpriorityID"]);
                                             else
                                                 _priorityID = 1;
 
                                             int _lngServiceStatusID = 1;
-                                            if (drc["lngServiceStatusID"] != DBNull.Value)
-                                                _lngServiceStatusID = Convert.ToInt32(drc["lngServiceStatusID"]);
+                                            if (drTask["lngServiceStatusID"] != DBNull.Value)
+                                                _lngServiceStatusID = Convert.ToInt32(drTask["lngServiceStatusID"]);
                                             else
                                                 _lngServiceStatusID = 1;
 
@@ -134,8 +134,8 @@ namespace MiracleServiceNotification
                                             _scheduledDate = _scheduledDate.AddHours(_scheduledTime);
 
                                             double _pendingMins;
-                                            if (drc["dblPendingMins"] != DBNull.Value)
-                                                _pendingMins = Convert.ToDouble(drc["dblPendingMins"]);
+                                            if (drTask["dblPendingMins"] != DBNull.Value)
+                                                _pendingMins = Convert.ToDouble(drTask["dblPendingMins"]);
                                             else
                                                 _pendingMins = 0;
 
@@ -164,8 +164,8 @@ namespace MiracleServiceNotification
                                             // the task spent pending. For example, created at
                                             // 08:00 with 240 standard minutes and 30 pending
                                             // minutes gives 12:30.
-                                            DateTime _suppressDate = _createdDate.AddMinutes(_stdCompletion).AddMinutes(_pendingMins);
-                                            TimeSpan _diff = _suppressDate - DateTime.Now;
+                                            DateTime _slaDeadline = _createdDate.AddMinutes(_stdCompletion).AddMinutes(_pendingMins);
+                                            TimeSpan _diff = _slaDeadline - DateTime.Now;
                                             double mins = _diff.TotalMinutes;
                                             // A positive value is the minutes left before the SLA
                                             // expires; a negative value means it has already
@@ -179,7 +179,7 @@ namespace MiracleServiceNotification
                                             bool rowExist = false;
                                             try
                                             {
-                                                string qry2 = string.Format("select lngtaskid from tblservicetaskextension where lngtaskid = {0}", Convert.ToInt32(drc["lngServiceTaskID"]));
+                                                string qry2 = string.Format("select lngtaskid from tblservicetaskextension where lngtaskid = {0}", Convert.ToInt32(drTask["lngServiceTaskID"]));
 
                                                 OleDbCommand cmd2 = new OleDbCommand(qry2, conn);
                                                 using (OleDbDataReader dr2 = cmd2.ExecuteReader())
@@ -197,13 +197,13 @@ namespace MiracleServiceNotification
                                             if (rowExist)
                                             {
 
-                                                string qry2 = string.Format("UPDATE tblservicetaskextension SET lngTimeToSLA = {0} WHERE lngTaskID = {1} ", minsToSLAExpiring, Convert.ToInt32(drc["lngServiceTaskID"]));
+                                                string qry2 = string.Format("UPDATE tblservicetaskextension SET lngTimeToSLA = {0} WHERE lngTaskID = {1} ", minsToSLAExpiring, Convert.ToInt32(drTask["lngServiceTaskID"]));
                                                 // A task in the Pending status gets a null
                                                 // time-to-SLA instead of a count, so pending tasks
                                                 // show no countdown.
                                                 if (pendingId == _lngServiceStatusID)
                                                 {
-                                                    qry2 = string.Format("UPDATE tblservicetaskextension SET lngTimeToSLA = null WHERE lngTaskID = {1} ", minsToSLAExpiring, Convert.ToInt32(drc["lngServiceTaskID"]));
+                                                    qry2 = string.Format("UPDATE tblservicetaskextension SET lngTimeToSLA = null WHERE lngTaskID = {1} ", minsToSLAExpiring, Convert.ToInt32(drTask["lngServiceTaskID"]));
                                                 }
 
                                                 OleDbCommand cmdInsert = new OleDbCommand(qry2, conn);
@@ -211,9 +211,9 @@ namespace MiracleServiceNotification
                                                 {
                                                     cmdInsert.ExecuteNonQuery();
                                                 }
-                                                catch (Exception it)
+                                                catch (Exception ex)
                                                 {
-                                                    WriteError(it.Message);
+                                                    WriteError(ex.Message);
                                                 }
                                             }
                                             else
@@ -222,21 +222,21 @@ namespace MiracleServiceNotification
                                                 // create the new row in tblservicetaskextension
                                                 try
                                                 {
-                                                    string qry3 = string.Format("INSERT INTO tblservicetaskextension (lngTaskID, lngTimeToSLA) VALUES ({0}, {1})", Convert.ToInt32(drc["lngServiceTaskID"]), minsToSLAExpiring);
+                                                    string qry3 = string.Format("INSERT INTO tblservicetaskextension (lngTaskID, lngTimeToSLA) VALUES ({0}, {1})", Convert.ToInt32(drTask["lngServiceTaskID"]), minsToSLAExpiring);
 
                                                     // This is the same pending rule as the update
                                                     // branch. The new row leaves lngTimeToSLA unset.
                                                     if (pendingId == _lngServiceStatusID)
                                                     {
-                                                        qry3 = string.Format("INSERT INTO tblservicetaskextension (lngTaskID) VALUES ({0})", Convert.ToInt32(drc["lngServiceTaskID"]));
+                                                        qry3 = string.Format("INSERT INTO tblservicetaskextension (lngTaskID) VALUES ({0})", Convert.ToInt32(drTask["lngServiceTaskID"]));
                                                     }
 
                                                     OleDbCommand cmdInsert = new OleDbCommand(qry3, conn);
                                                     cmdInsert.ExecuteNonQuery();
                                                 }
-                                                catch (Exception it)
+                                                catch (Exception ex)
                                                 {
-                                                    WriteError(it.Message);
+                                                    WriteError(ex.Message);
                                                 }
 
                                             }
@@ -244,12 +244,12 @@ namespace MiracleServiceNotification
                                             // intNumberField is the number of minutes past the SLA
                                             // deadline at which the task is queued. Example: a
                                             // deadline of 12:30 with 15 gives 12:45.
-                                            DateTime rt = _suppressDate.AddMinutes(tod.intNumberField);
-                                            if (DateTime.Now >= rt)
+                                            DateTime dtNotificationTiming = _slaDeadline.AddMinutes(eventDefinition.intNumberField);
+                                            if (DateTime.Now >= dtNotificationTiming)
                                             {
-                                                if (drc["lngServiceTaskID"] != DBNull.Value)
+                                                if (drTask["lngServiceTaskID"] != DBNull.Value)
                                                 {
-                                                    taskId.Add(Convert.ToInt32(drc["lngServiceTaskID"]));
+                                                    taskIds.Add(Convert.ToInt32(drTask["lngServiceTaskID"]));
                                                 }
                                             }
                                         }
@@ -257,22 +257,22 @@ namespace MiracleServiceNotification
                                     }
                                 }
 
-                                foreach (int itk in taskId)
+                                foreach (int iTaskID in taskIds)
                                 {
-                                    if (tod.lngActionID == cEventNotification.EventAction_Email)
+                                    if (eventDefinition.lngActionID == cEventNotification.EventAction_Email)
                                     {
                                         // Only action 1 writes a row here. s_dateChar wraps the
                                         // timestamp as a date literal, the task id goes in as
                                         // sTransactionID, and the area is fixed at 4.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, tod.lngEventID, DateTime.Now, "Server Console", itk, s_dateChar, cEventNotification.SYS_TASK);
-                                        OleDbCommand comx = new OleDbCommand(qrx, conn);
+                                        string qryNotification = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", cEventNotification.EventAction_Email, eventDefinition.lngEventID, DateTime.Now, "Server Console", iTaskID, s_dateChar, cEventNotification.SYS_TASK);
+                                        OleDbCommand cmdNotification = new OleDbCommand(qryNotification, conn);
                                         try
                                         {
-                                            comx.ExecuteNonQuery();
+                                            cmdNotification.ExecuteNonQuery();
                                         }
-                                        catch (Exception im)
+                                        catch (Exception ex)
                                         {
-                                            WriteError(im.Message);
+                                            WriteError(ex.Message);
                                         }
                                     }
                                 }
@@ -288,9 +288,9 @@ namespace MiracleServiceNotification
                     }
 
                 }
-                catch (Exception emt)
+                catch (Exception ex)
                 {
-                    WriteError(emt.Message);
+                    WriteError(ex.Message);
                 }
                 finally
                 {
@@ -322,7 +322,7 @@ namespace MiracleServiceNotification
                         try
                         {
                             int noteId = Convert.ToInt32(emailNote.StrNoteID);
-                            string invoiceEmail = emailNote.StrEmailBody;
+                            string emailBody = emailNote.StrEmailBody;
 
                             using (OleDbConnection conn = new OleDbConnection(ConnectionString))
                             {
@@ -381,18 +381,18 @@ namespace MiracleServiceNotification
                                     cmdInsert.Parameters["@sSubject"].Value = sSubject;
                                     cmdInsert.Parameters["@dtmCreated"].Value = DateTime.Now;
                                     cmdInsert.Parameters["@dtmLastModified"].Value = DateTime.Now;
-                                    cmdInsert.Parameters["@memNote"].Value = invoiceEmail;
+                                    cmdInsert.Parameters["@memNote"].Value = emailBody;
                                     cmdInsert.Parameters["@intSystemAreaID"].Value = iSystemAreaID;
                                     cmdInsert.Parameters["@sRecordLinkID"].Value = sRecordLinkId;
 
                                     cmdInsert.ExecuteNonQuery();
 
-                                    int obn = noteId;
+                                    int newNoteId = noteId;
                                     // @@IDENTITY must run on the same connection right after the
                                     // INSERT to return the new NoteID. If it fails, the original
                                     // note id is kept for the event rows.
-                                    OleDbCommand comx = new OleDbCommand("SELECT @@IDENTITY", conn);
-                                    try { obn = Convert.ToInt32(comx.ExecuteScalar()); }
+                                    OleDbCommand cmdIdentity = new OleDbCommand("SELECT @@IDENTITY", conn);
+                                    try { newNoteId = Convert.ToInt32(cmdIdentity.ExecuteScalar()); }
                                     catch (Exception ex)
                                     {
                                         WriteError(string.Format("db.EmailManager(): {0}", ex.Message));
@@ -420,39 +420,39 @@ namespace MiracleServiceNotification
                                         " WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + cEventNotification.EventType_NoteAdded;
 
                                     OleDbCommand cmd2 = new OleDbCommand(qry2, conn);
-                                    List<cEventNotification> ods = new List<cEventNotification>();
+                                    List<cEventNotification> eventDefinitions = new List<cEventNotification>();
 
                                     using (OleDbDataReader dr2 = cmd2.ExecuteReader())
                                     {
                                         while (dr2.Read())
                                         {
-                                            cEventNotification eod = new cEventNotification();
+                                            cEventNotification eventDefinition = new cEventNotification();
                                             if (dr2["lngEventID"] != DBNull.Value)
                                             {
-                                                eod.lngEventID = Convert.ToInt32(dr2["lngEventID"]);
+                                                eventDefinition.lngEventID = Convert.ToInt32(dr2["lngEventID"]);
                                             }
                                             if (dr2["lngActionID"] != DBNull.Value)
                                             {
-                                                eod.lngActionID = Convert.ToInt32(dr2["lngActionID"]);
+                                                eventDefinition.lngActionID = Convert.ToInt32(dr2["lngActionID"]);
                                             }
 
-                                            ods.Add(eod);
+                                            eventDefinitions.Add(eventDefinition);
                                         }
                                     }
 
-                                    foreach (cEventNotification tod in ods)
+                                    foreach (cEventNotification eventDefinition in eventDefinitions)
                                     {
                                         // Unlike TaskSLA, every action id is written. The
                                         // transaction id is the newly created note's id.
-                                        string qrx = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", tod.lngActionID, tod.lngEventID, DateTime.Now, "Server Console", obn, s_dateChar, cEventNotification.SYS_TASK);
-                                        OleDbCommand comx2 = new OleDbCommand(qrx, conn);
+                                        string qryNotification = string.Format("INSERT INTO tblEventNotifications (lngActionID, lngEventID, dtmDateTimeAdded, sAddedByUser, sTransactionID, intAreaID) VALUES ({0}, {1}, {5}{2:s}{5},'{3}','{4}', {6})", eventDefinition.lngActionID, eventDefinition.lngEventID, DateTime.Now, "Server Console", newNoteId, s_dateChar, cEventNotification.SYS_TASK);
+                                        OleDbCommand cmdNotification = new OleDbCommand(qryNotification, conn);
                                         try
                                         {
-                                            comx2.ExecuteNonQuery();
+                                            cmdNotification.ExecuteNonQuery();
                                         }
-                                        catch (Exception im)
+                                        catch (Exception ex)
                                         {
-                                            WriteError(im.Message);
+                                            WriteError(ex.Message);
                                         }
 
                                     }
@@ -622,9 +622,9 @@ namespace MiracleServiceNotification
                 if (listofEquip.Count > 0)
                 {
                     string sEquipmentToUpload = string.Empty;
-                    foreach (MiracleServiceNotification.serviceReferenceMeterCenter.EquipmentData kj in listofEquip)
+                    foreach (MiracleServiceNotification.serviceReferenceMeterCenter.EquipmentData equipment in listofEquip)
                     {
-                        sEquipmentToUpload = sEquipmentToUpload + kj.StrSerialNumber + ";" + Environment.NewLine;
+                        sEquipmentToUpload = sEquipmentToUpload + equipment.StrSerialNumber + ";" + Environment.NewLine;
                     }
 
                     WriteArchiveMeterCenter(string.Format("New list of Equipment to upload: {1} {0} {1}", sEquipmentToUpload, Environment.NewLine));
@@ -646,19 +646,19 @@ namespace MiracleServiceNotification
                         last_call_size = listofEquip.Count;
                     }
 
-                    for (int yt = 0; yt < iCalls; yt++)
+                    for (int iCall = 0; iCall < iCalls; iCall++)
                     {
                         MiracleServiceNotification.serviceReferenceMeterCenter.EquipmentData[] newEquipment = null;
-                        if (yt == iCalls - 1)
+                        if (iCall == iCalls - 1)
                         {
                             if (last_call_size > 0)
                             {
-                                newEquipment = (listofEquip.GetRange(yt * 50, last_call_size)).ToArray();
+                                newEquipment = (listofEquip.GetRange(iCall * 50, last_call_size)).ToArray();
                             }
                         }
                         else
                         {
-                            newEquipment = (listofEquip.GetRange(yt * 50, 50)).ToArray();
+                            newEquipment = (listofEquip.GetRange(iCall * 50, 50)).ToArray();
                         }
                         try
                         {
