@@ -852,8 +852,7 @@ namespace MiracleServiceNotification
 
             if (sTaskID != "0")
             {
-                Dictionary<string, string> dict = getKeyWordsServiceTaskRecipientList(sTaskID);
-                return dict;
+                return getKeyWordsServiceTaskRecipientList(sTaskID);
             }
             else
             {

@@ -261,8 +261,8 @@ namespace MiracleServiceNotification
                             }
                             if (oEventNotification.lngEventTypeID == (int)enEventType.enSalesOrderAdded ||
                                 oEventNotification.lngEventTypeID == (int)enEventType.enSalesOrderChanged ||
-                                oEventNotification.lngEventTypeID == (int)(enEventType.enSalesOrderDeleted)||
-                                oEventNotification.lngEventTypeID == (int)(enEventType.enCustomerDocChanged))
+                                oEventNotification.lngEventTypeID == (int)enEventType.enSalesOrderDeleted||
+                                oEventNotification.lngEventTypeID == (int)enEventType.enCustomerDocChanged)
                             {
                                 try
                                 {
@@ -316,7 +316,7 @@ namespace MiracleServiceNotification
 
                                     int commentindex = text.IndexOf("|ORDERCOMMENTS:");
                                     int techIndex = text.IndexOf("|TECHNAME:");
-                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, ((text.Length) - techIndex));
+                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, text.Length - techIndex);
                                     string commentTxt = oEventNotification.sText.Substring(commentindex, techIndex - commentindex);
                                     string[] parts = textWithoutComments.Split(new char[] { '|' });
                                     foreach (string part in parts)
@@ -370,7 +370,7 @@ namespace MiracleServiceNotification
                                     // textWithoutComments, which only adds an empty segment.
                                     int commentindex = text.IndexOf("ORDERCOMMENTS:");
                                     int techIndex = text.IndexOf("|TECHNAME:");
-                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, ((text.Length) - techIndex));
+                                    string textWithoutComments = text.Substring(0, commentindex) + text.Substring(techIndex, text.Length - techIndex);
                                     string commentTxt = oEventNotification.sText.Substring(commentindex, techIndex - commentindex);
                                     string[] parts = textWithoutComments.Split(new char[] { '|' });
                                     foreach (string part in parts)
@@ -710,9 +710,7 @@ namespace MiracleServiceNotification
                             foundDef = true;
                             if (dr["lngEventID"] != System.DBNull.Value)
                             {
-                                {
-                                    notification.lngEventID = Convert.ToInt32(dr["lngEventID"]);
-                                }
+                                notification.lngEventID = Convert.ToInt32(dr["lngEventID"]);
                             }
 
                             if (dr["intNumberField"] != System.DBNull.Value)

@@ -129,7 +129,7 @@ namespace MiracleServiceNotification
                                 Int32 iLastReading = 0;
 
                                 // If a last-reading row exists but its date is null, the date
-                                // stays MaxValue. The check at 126 then always rejects the
+                                // stays MaxValue. The date check below then always rejects the
                                 // incoming reading with status 6.
                                 DateTime dtLastReading = DateTime.MaxValue;
 
@@ -295,7 +295,7 @@ namespace MiracleServiceNotification
                                                             // This marks the rejection as coming from the
                                                             // accessory contract. Together with the
                                                             // service-contract flag, it decides whether the skip
-                                                            // message at 321 is written.
+                                                            // message below is written.
                                                             showAccessoryCallBufferBool = true;
 
                                                             mrdItem.LngStatus = 9;

@@ -265,7 +265,7 @@ namespace MiracleServiceNotification
                     con.Open();
 
                     string sCmd = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField, tblEventDefinitions.sEmailSubject, tblEventDefinitions.sEmailBody, tblEventDefinitions.sEmailRecipient, tblEventDefinitions.lngEventTypeID, tblEventDefinitions.ysnHTML " +
-                                        " FROM tblEventDefinitions  WHERE ysnActive = 1 and lngEventTypeID = " + ((int)cEventNotification.Types.PartsDueMinimum).ToString();
+                                        " FROM tblEventDefinitions  WHERE ysnActive = 1 and lngEventTypeID = " + (int)cEventNotification.Types.PartsDueMinimum;
                     OleDbCommand cmd = new OleDbCommand(sCmd, con);
                     cEventNotification eventDefinition = new cEventNotification();
 
@@ -491,7 +491,7 @@ namespace MiracleServiceNotification
                     con.Open();
 
                     string sCmd = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField, tblEventDefinitions.ysnApplyAll " +
-                                        " FROM tblEventDefinitions  WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + ((int)cEventNotification.Types.TaskOverdue).ToString();
+                                        " FROM tblEventDefinitions  WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + (int)cEventNotification.Types.TaskOverdue;
                     OleDbCommand cmd = new OleDbCommand(sCmd, con);
                     cEventNotification eventDefinition = new cEventNotification();
 
@@ -679,7 +679,7 @@ namespace MiracleServiceNotification
                     con.Open();
 
                     string sCmd = "SELECT  tblEventDefinitions.lngEventID, tblEventDefinitions.intNumberField, tblEventDefinitions.ysnApplyAll " +
-                                        " FROM tblEventDefinitions  WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + ((int)cEventNotification.Types.TaskUnassigned).ToString();
+                                        " FROM tblEventDefinitions  WHERE ysnActive = " + s_bool_true + " AND lngEventTypeID = " + (int)cEventNotification.Types.TaskUnassigned;
                     OleDbCommand cmd = new OleDbCommand(sCmd, con);
                     cEventNotification eventDefinition = new cEventNotification();
 

@@ -5,10 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-
-using System.Net.Http;
-
-using System.Net.Http.Headers;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
@@ -484,7 +480,7 @@ namespace MiracleServiceNotification
                     {
                         // The whole array is sent back, including items whose processing threw
                         // before their status was set.
-                        int iRes = myService.AcknowledgeTaskEmails(taskEmails.ToArray());
+                        myService.AcknowledgeTaskEmails(taskEmails);
                     }
                     catch (Exception ex) // catch any exceptions
                     {
@@ -512,13 +508,9 @@ namespace MiracleServiceNotification
         /// </summary>
         static async Task<List<EmailStatus>> GetEmailStatus(int licenseId)
         {
-            List<EmailStatus> emailStatusObj = new List<EmailStatus>();
-            
             using (HttpClient client = new HttpClient())
             {
-                var results = await client.GetFromJsonAsync<List<EmailStatus>>($"{Properties.Settings.Default.EmailStatusUrl}?licenseId={MSUserID}");
-
-                return results;
+                return await client.GetFromJsonAsync<List<EmailStatus>>($"{Properties.Settings.Default.EmailStatusUrl}?licenseId={MSUserID}");
             }
         }
         #endregion
@@ -653,12 +645,12 @@ namespace MiracleServiceNotification
                         {
                             if (last_call_size > 0)
                             {
-                                newEquipment = (listofEquip.GetRange(iCall * 50, last_call_size)).ToArray();
+                                newEquipment = listofEquip.GetRange(iCall * 50, last_call_size).ToArray();
                             }
                         }
                         else
                         {
-                            newEquipment = (listofEquip.GetRange(iCall * 50, 50)).ToArray();
+                            newEquipment = listofEquip.GetRange(iCall * 50, 50).ToArray();
                         }
                         try
                         {

@@ -269,11 +269,11 @@ namespace MiracleServiceNotification
                         // Plain text is turned into HTML for the web service, so line breaks
                         // become <br/> tags.
                         body = body.Replace(Environment.NewLine, "<br/>");
-                        htmlContent = string.Format("<p style=\"font-family:'Arial'\">{0}</p>", body); ;
+                        htmlContent = string.Format("<p style=\"font-family:'Arial'\">{0}</p>", body);
                     }
                     else
                     {
-                        htmlContent = string.Format("<div style=\"font-family:'Arial'\">{0}</div>", body); ;
+                        htmlContent = string.Format("<div style=\"font-family:'Arial'\">{0}</div>", body);
                     }
 
                     email.Subject = subject;
@@ -314,16 +314,15 @@ namespace MiracleServiceNotification
                         jsonEmail = JsonConvert.SerializeObject(email);
                     else
                     {
-                        SendGridEmail mainEmail = new SendGridEmail();
                         // The tracked object goes through a JSON round trip into the plain type.
                         // Any tracking properties that the plain type lacks are dropped from the
                         // posted body.
-                        mainEmail = JsonConvert.DeserializeObject<SendGridEmail>(JsonConvert.SerializeObject(email));
+                        SendGridEmail mainEmail = JsonConvert.DeserializeObject<SendGridEmail>(JsonConvert.SerializeObject(email));
                         jsonEmail = JsonConvert.SerializeObject(mainEmail);
                     }
                     // A failed post throws from GetClientResponse with its own message. That
                     // exception is caught below, logged and rethrown.
-                    HttpResponseMessage response = await (GetClientResponse(jsonEmail));
+                    HttpResponseMessage response = await GetClientResponse(jsonEmail);
                     if (response.IsSuccessStatusCode)
                     {
                         //Email Was Sent To SendGrid Successfully
@@ -505,7 +504,7 @@ namespace MiracleServiceNotification
                 // tracking arguments are not used here.
                 TwilioSms smsObj = new TwilioSms() { To = phoneNumber, Body = body };
                 string jsonSMS = JsonConvert.SerializeObject(smsObj);
-                HttpResponseMessage response = await (GetClientResponseSMS(jsonSMS));
+                HttpResponseMessage response = await GetClientResponseSMS(jsonSMS);
                 if (response.IsSuccessStatusCode)
                 {
                     //SMS Successfully Sent To WEBAPI
@@ -534,7 +533,7 @@ namespace MiracleServiceNotification
             {
                 // The whole list is posted as one JSON array in a single request.
                 string jsonSMS = JsonConvert.SerializeObject(groupSMS);
-                HttpResponseMessage response = await (GetClientResponseGroupSMS(identity, jsonSMS));
+                HttpResponseMessage response = await GetClientResponseGroupSMS(identity, jsonSMS);
                 if (response.IsSuccessStatusCode)
                 {
                     //SMS Successfully Sent To WEBAPI
@@ -583,8 +582,7 @@ namespace MiracleServiceNotification
                         // This is set process-wide on every call and replaces the Tls13|Tls12
                         // value that the SMTP path sets.
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                        HttpResponseMessage response = await client.SendAsync(request);
-                        return response;
+                        return await client.SendAsync(request);
                     }
                 }
             }
@@ -623,8 +621,7 @@ namespace MiracleServiceNotification
                         }
 
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                        HttpResponseMessage response = await client.SendAsync(request);
-                        return response;
+                        return await client.SendAsync(request);
                     }
                 }
             }
@@ -661,8 +658,7 @@ namespace MiracleServiceNotification
                         }
 
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                        HttpResponseMessage response = await client.SendAsync(request);
-                        return response;
+                        return await client.SendAsync(request);
                     }
                 }
             }
@@ -753,7 +749,7 @@ namespace MiracleServiceNotification
                 // through ToString.
                 if (rdr.HasRows)
                 {
-                    rtn = Convert.ToString(rdr.GetValue(0).ToString());
+                    rtn = rdr.GetValue(0).ToString();
                 }
                 return rtn;
             }
@@ -848,12 +844,11 @@ namespace MiracleServiceNotification
                     if (File.Exists(LogPath))
                     {
                         FileInfo f = new FileInfo(LogPath);
-                        long s = f.Length;
                         // 1048576 bytes is 1 MiB. Once the log passes that size, a new timestamped
                         // file name is used and the old file is left as it is. A rollover within
                         // the same second gives the same name, so writing carries on in the old
                         // file.
-                        if (s > 1048576) // Make a new log file with dt stamp
+                        if (f.Length > 1048576) // Make a new log file with dt stamp
                         {
                             string logFileName = Path.GetFileName(LogPath);
                             // Replace acts on the whole path string, so a folder name that
@@ -887,8 +882,7 @@ namespace MiracleServiceNotification
                     if (File.Exists(ArchivePath))
                     {
                         FileInfo f = new FileInfo(ArchivePath);
-                        long s = f.Length;
-                        if (s > 1048576)
+                        if (f.Length > 1048576)
                         {
                             // The date parts are not zero padded, so year 9, month 3, day 5, hour
                             // 7 and minute 4 give "NotificationArchive_9_3_5_7_4". Two rollovers
@@ -927,8 +921,7 @@ namespace MiracleServiceNotification
                 if (File.Exists(ArchivePathEmailManager))
                 {
                     FileInfo f = new FileInfo(ArchivePathEmailManager);
-                    long s = f.Length;
-                    if (s > 1048576)
+                    if (f.Length > 1048576)
                     {
                         // This is the same rollover as WriteArchive, without the lock. Concurrent
                         // callers can therefore rotate or append at the same moment.
@@ -959,8 +952,7 @@ namespace MiracleServiceNotification
                 if (File.Exists(ArchivePathMeterCenter))
                 {
                     FileInfo f = new FileInfo(ArchivePathMeterCenter);
-                    long s = f.Length;
-                    if (s > 1048576)
+                    if (f.Length > 1048576)
                     {
                         // This is the same rollover as WriteArchive, without the lock. The copy
                         // name follows the same unpadded date pattern.
